@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Threading;
+
+namespace RalvaNix.Core
+{
+	public static class Program
+	{
+		/// <summary>
+		/// СОМ-Порт для связи
+		/// </summary>
+		static int ComPort = -1;
+		/// <summary>
+		/// Путь к файлу прошивки
+		/// </summary>
+		static string FirmwareSource = null;
+		/// <summary>
+		/// Номер мишени для тестирования работы
+		/// </summary>
+		static int TargetID = -1;
+
+		/// <summary>
+		/// Драйвер устройства связи
+		/// </summary>
+		static RadioFrequencyDevice device;
+
+		/// <summary>
+		/// The caller upper-cases the argument first, so "com7" is accepted; only ports 1..99 pass.
+		/// </summary>
+		static bool TryParseAsPort(string arg)
+		{
+			// Формат 'COMxx'
+			if (String.CompareOrdinal(arg, 0, "COM", 0, 3) != 0)
+				return false;
+			// Проверка диапазона
+			int port;
+			if (!int.TryParse(arg.Substring(3), out port))
+				return false;
+			if (port < 1 || port > 99)
+				return false;
+			// Полный успех
+			ComPort = port;
+			return true;
+		}
+
+		/// <summary>
+		/// Any syntactically valid path ending in .hex is accepted; whether the file exists is not
+		/// checked.
+		/// </summary>
+		static bool TryParseAsFilename(string arg)
+		{
+			// Не корректные символы пути
+			if (arg.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+				return false;
+			// Не корректные символы имени файла
+			if (Path.GetFileName(arg).IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+				return false;
+			// Файл с другим расширением не подходит
+			if (Path.GetExtension(arg).ToLowerInvariant() != ".hex")
+				return false;
+			// Проверка на существования не выполняем чтобы не затягивать
+			FirmwareSource = arg;
+			return true;
+		}
+
+		/// <summary>
+		/// Проверка корректности номера
+		/// </summary>
+		/// <param name="arg">Строка с возможным номером</param>
+		/// <returns>true - номер корректен, и установлен в TargetID</returns>
+		static bool TryParseAsID(string arg)
+		{
+			// Формат a(a).b (например 22.1)
+			// Минимальный формат
+			if (arg.Length < 3 || arg.Length > 4)
+				return false;
+			// Разделитель должен быть на 2-му или 3-м символе
+			int ptr = arg.IndexOf('.');
+			// Rejects a dot at the start or end, so both group and index are non-empty.
+			if (ptr <= 0 || ptr == arg.Length - 1)
+				return false;
+			// Группа
+			string sg = arg.Substring(0, ptr);
+			// Индекс
+			string si = arg.Substring(ptr + 1);
+			// Перекодировка
+			int group;
+			if (!int.TryParse(sg, out group))
+				return false;
+			int index;
+			if (!int.TryParse(si, out index))
+				return false;
+			// Проверка корректности на соответствие документации
+			if (group < 1 || group > 50 || index <= 0 || index > 5)
+				return false;
+			// Все нормально
+			TargetID = index + (group * 256);
+			// Group goes in the high byte and index in the low byte: "22.1" gives 22*256+1 = 5633.
+			return true;
+		}
+
+		static void ProgramCore(string[] args)
+		{
+			string appName = "RalvaNix";
+			foreach (var arg in args)
+			{
+				// Parsers are tried in order port, file, ID; the first match wins and sets its
+				// static field.
+				if (!TryParseAsPort(arg.ToUpperInvariant()) && !TryParseAsFilename(arg) && !TryParseAsID(arg.Trim()))
+				{
+					Console.WriteLine("Invalid argument '{0}'", arg);
+					Console.WriteLine("Usage: {0} ComPort [Firmware] [TargetID]", appName);
+					return;
+				}
+			}
+			// Отображение подсказки
+			if (ComPort <= 0 || (FirmwareSource == null && TargetID == -1))
+			{
+				Console.WriteLine("Select firmware update or target number to test");
+				Console.WriteLine("Usage: {0} ComPort [Firmware] [TargetID]", appName);
+				return;
+			}
+			// Обработка опций
+			Console.WriteLine();
+			Console.WriteLine("COM Port: COM{0}", Program.ComPort);
+			// Подключение аппаратуры
+			device = new RadioFrequencyDevice(Program.ComPort);
+			if (!device.Init())
+			{
+				Console.WriteLine("Serial port not ready");
+				return;
+			}
+		}
+
+		/// <summary>
+		/// Завершение работы с оборудованием
+		/// </summary>
+		static void Shutdown()
+		{
+			// Освобождаем устройство связи
+			if (device != null)
+			{
+				// Сброс порта
+				device.Shutdown();
+			}
+		}
+
+		[STAThread]
+		static void Main(string[] args)
+		{
+			// Command-line args are not passed on; RunTest uses its built-in defaults.
+			Program.RunTest();
+		}
+		
+		public static void RunTest()
+		{
+			// "Com7" is upper-cased during parsing, so it matches the COM port format.
+			string[] arguments = new string[] { "Com7", "1.1" };			// Параметры по умолчанию
+			// Регистрация перехвата закрытия
+			Console.CancelKeyPress += new ConsoleCancelEventHandler(Console_CancelKeyPress);
+			// Перебрасываем обработку аргументов в защищенный блок
+			try
+			{
+				ProgramCore(arguments);
+			}
+			catch (Exception exc)
+			{
+				Console.WriteLine("FAULT <{0}>: {1}", exc.GetType().ToString(), exc.Message);
+			}
+			// Не закрываем окно консоли до нажатия клавиши
+			Console.ReadLine();
+		}
+
+		/// <summary>
+		/// Обработка запроса на уничтожение
+		/// </summary>
+		/// <param name="sender">Источник события</param>
+		/// <param name="e">Параметры события</param>
+		private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)
+		{
+			// Не отменяем завершение процесса
+			e.Cancel = false;
+			// Освобождаем оборудование
+			Shutdown();
+			// Индикация
+			Thread.Sleep(100);
+			// Resources are released before the process ends, because Cancel stays false.
+			Console.WriteLine("Stopped");
+		}
+	}
+}
