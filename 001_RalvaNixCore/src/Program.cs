@@ -130,6 +130,39 @@ namespace RalvaNix.Core
 				Console.WriteLine("Serial port not ready");
 				return;
 			}
+			var core = new RadioFrequencyCore(device);
+			// Прошивка
+			if (FirmwareSource != null)
+			{
+				Console.WriteLine("Firmware: {0}", FirmwareSource);
+				var result = core.UpdateFirmware(FirmwareSource);
+				Console.WriteLine(result.Ok ? "Firmware updated" : $"Firmware update failed: {result.Message}");
+			}
+			// Опрос мишени: канал в младшем байте, номер мишени выше
+			if (TargetID != -1)
+			{
+				var connect = core.Connect();
+				if (!connect.Connected)
+				{
+					Console.WriteLine("Controller not answering: {0}", connect.Message ?? connect.Response.Message);
+					return;
+				}
+				Console.WriteLine(core.Information);
+				var target = core.CreateTarget(new TargetDeviceId(TargetID & 0xFF, TargetID >> 8));
+				target.ShotReceived += (t, team, id) => Console.WriteLine("Shot: target {0}, team {1}, player {2}", t.TargetDeviceId, team, id);
+				target.TargetInfoChanged += (t, battery, duration, quality) =>
+					Console.WriteLine("Target {0}: battery {1}, request {2} ms, radio {3}%", t.TargetDeviceId, battery, duration, quality);
+				var run = core.Run(new System.Collections.Generic.List<IRadioFrequencyTarget> { target });
+				if (!run.Ok)
+				{
+					Console.WriteLine("Polling failed: {0}", run.Message);
+					return;
+				}
+				Console.WriteLine("Polling target {0}, press Enter to stop", target.TargetDeviceId);
+				Console.ReadLine();
+				core.Stop();
+				Console.WriteLine("Stopped");
+			}
 		}
 
 		/// <summary>
@@ -148,14 +181,14 @@ namespace RalvaNix.Core
 		[STAThread]
 		static void Main(string[] args)
 		{
-			// Command-line args are not passed on; RunTest uses its built-in defaults.
-			Program.RunTest();
+			Program.RunTest(args);
 		}
 		
-		public static void RunTest()
+		public static void RunTest(string[] args = null)
 		{
-			// "Com7" is upper-cased during parsing, so it matches the COM port format.
-			string[] arguments = new string[] { "Com7", "1.1" };			// Параметры по умолчанию
+			// "Com7" is upper-cased during parsing, so it matches the COM port format. The
+			// defaults serve only when no argument is given.
+			string[] arguments = args != null && args.Length > 0 ? args : new string[] { "Com7", "1.1" };			// Параметры по умолчанию
 			// Регистрация перехвата закрытия
 			Console.CancelKeyPress += new ConsoleCancelEventHandler(Console_CancelKeyPress);
 			// Перебрасываем обработку аргументов в защищенный блок

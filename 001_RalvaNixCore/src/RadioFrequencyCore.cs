@@ -14,10 +14,10 @@ namespace RalvaNix.Core
     class RadioFrequencyCore : IRadioFrequencyCore, IDisposable
     {
         /// <summary>
-        /// Static, so it is shared by every instance. Each group exchange restarts it, and
-        /// HandleResponse gets the time since that exchange began.
+        /// One per core. Each group exchange restarts it, and HandleResponse gets the time since
+        /// that exchange began.
         /// </summary>
-        static readonly Stopwatch exchangeStopwatch = new Stopwatch();
+        readonly Stopwatch exchangeStopwatch = new Stopwatch();
         public RFCoreInformation Information { get; private set; }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace RalvaNix.Core
                     response = WaitResponse();
                 }
                 while (response.Result == RFCoreResponseEnum.None);
-                if (response.Result != RFCoreResponseEnum.Block && response.Result != RFCoreResponseEnum.RxError)
+                if (response.Result != RFCoreResponseEnum.Block)
                 {
                     // Any failed connect resets Information to the port number only, so old
                     // firmware data does not remain.
@@ -282,23 +282,25 @@ namespace RalvaNix.Core
 
         public IResult UpdateFirmware(string path)
         {
-            // Fail stops at once. Any other result that is not OK waits 500 ms and tries again,
-            // for up to three attempts.
+            // Failed stops at once. Retry waits 500 ms and tries again, for up to three attempts;
+            // only OK is a success, and a last Retry fails with the device's message.
             var attemptsCount = 3;
+            var message = string.Empty;
             for (var i = 0; i < attemptsCount; ++i)
             {
                 var updateResult = _device.UpdateFirmware(path);
-                if (updateResult.Result == OperationResultEnum.Fail)
+                if (updateResult.Result == OperationResultEnum.Failed)
                 {
                     return Result.GenerateFail(updateResult.Message);
                 }
                 if (updateResult.Result == OperationResultEnum.OK)
                 {
-                    break;
+                    return Result.GenerateSuccess();
                 }
+                message = updateResult.Message;
                 Thread.Sleep(500);
             }
-            return Result.GenerateSuccess();
+            return Result.GenerateFail(message);
         }
 
         public string RunSingleAction()

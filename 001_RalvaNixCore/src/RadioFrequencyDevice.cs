@@ -156,7 +156,7 @@ namespace RalvaNix.Core
             var buffer = Chip.ReadSerial();
             // These 36 bytes are the image's timestamp plus manufacturing string (offset 0xFC00 in
             // the image).
-            var info = Chip.ReadMemory(0x08040000, 36);
+            var info = Chip.ReadMemory(ICSP.FLASH_BASE + RadioFrequencyDeviceFirmware.TIMESTAMP_BASE, 36);
             if (info == null) return false;
             if (info.Length == 0)
             {

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+
+namespace RalvaNix.Core
+{
+    /// <summary>
+    /// Creates the radio bases: finds them on the serial ports or rebuilds them from the saved
+    /// configuration, and flashes their firmware.
+    /// </summary>
+    public class ShootingRangeEngine
+    {
+        /// <summary>
+        /// Cores that answer on any port, or on the one port asked for
+        /// </summary>
+        public List<IRadioFrequencyCore> SearchForRadioFrequencyDevices(int? portNumber = null)
+        {
+            var ports = portNumber.HasValue ? new List<int> { portNumber.Value } : GetRenvilixPorts().Select(p => p.Number).ToList();
+            var cores = new List<IRadioFrequencyCore>();
+            foreach (var port in ports)
+            {
+                var device = new RadioFrequencyDevice(port);
+                var core = new RadioFrequencyCore(device);
+                if (device.Init() && core.Connect().Connected)
+                {
+                    cores.Add(core);
+                }
+                else
+                {
+                    core.Dispose();
+                }
+            }
+            return cores;
+        }
+
+        /// <summary>
+        /// Every saved base with its channel and saved targets; one that does not answer stays,
+        /// offline
+        /// </summary>
+        public List<RadioBaseConnection> LoadDevicesFromConfigurationAndCheckConnection(List<RadioBaseConfiguration> configuration)
+        {
+            var result = new List<RadioBaseConnection>();
+            foreach (var baseConfiguration in configuration)
+            {
+                var device = new RadioFrequencyDevice(baseConfiguration.ComPortNumber);
+                var core = new RadioFrequencyCore(device);
+                var isOnline = device.Init() && core.Connect().Connected;
+                var targets = (baseConfiguration.Targets ?? new List<RadioTargetConfiguration>())
+                    .Select(t => core.CreateTarget(new TargetDeviceId(t.ChannelNumber, t.TargetNumber)))
+                    .ToList();
+                result.Add(new RadioBaseConnection(core, baseConfiguration.ChannelNumber, isOnline, targets));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Serial ports named COM&lt;n&gt;
+        /// </summary>
+        public static List<SerialPortDetails> GetRenvilixPorts()
+        {
+            return SerialPort.GetPortNames()
+                .Where(n => n.StartsWith("COM") && n.Substring(3).ToInt(0) > 0)
+                .Select(n => new SerialPortDetails(n.Substring(3).ToInt(0)))
+                .OrderBy(p => p.Number)
+                .ToList();
+        }
+
+        public static IResult UpdateFirmware(int portNumber, string firmwareFilePath)
+        {
+            using (var device = new RadioFrequencyDevice(portNumber))
+            {
+                if (!device.Init())
+                {
+                    return Result.GenerateFail("Serial port not ready");
+                }
+                return new RadioFrequencyCore(device).UpdateFirmware(firmwareFilePath);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A saved base as loaded: its core, channel, targets and whether it answered
+    /// </summary>
+    public class RadioBaseConnection
+    {
+        public RadioBaseConnection(IRadioFrequencyCore core, int channelNumber, bool isOnline, List<IRadioFrequencyTarget> targets)
+        {
+            Core = core;
+            ChannelNumber = channelNumber;
+            IsOnline = isOnline;
+            Targets = targets;
+        }
+
+        public IRadioFrequencyCore Core { get; }
+
+        public int ChannelNumber { get; }
+
+        public bool IsOnline { get; }
+
+        public List<IRadioFrequencyTarget> Targets { get; }
+    }
+
+    /// <summary>
+    /// Последовательный порт
+    /// </summary>
+    public class SerialPortDetails
+    {
+        public SerialPortDetails(int number)
+        {
+            Number = number;
+        }
+
+        public int Number { get; }
+
+        public string Name => $"COM{Number}";
+
+        public override string ToString() => Name;
+    }
+}
