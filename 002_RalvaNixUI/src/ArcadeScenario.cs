@@ -23,10 +23,10 @@ namespace RalvaNix.UI
             if (!CanCreateGameFlow())
                 return null;
             var interval = GetAverageInterval();
-            var glow = GetGlowDuration();
+            var glow = GetGlowDuration(100);
             _gameFlow = new ArcadeGameFlow(_players.Values.ToList(),
                 _targets.Select(t => t.Target).ToList(), GameDuration,
-                interval, glow, _targetsWorkerCancellationToken);
+                interval, glow, _targetsWorkerCancellationToken, false);
 
             var cgf = _gameFlow.Create();
             if (!cgf.Ok)

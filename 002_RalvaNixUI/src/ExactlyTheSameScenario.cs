@@ -62,7 +62,7 @@ namespace RalvaNix.UI
             if (!_isStarted)
                 return;
 
-            _currentPlayer = _currentPlayer.GetNextUsingCycle(_playerList);
+            _currentPlayer = _playerList.GetNextUsingCycle(_currentPlayer);
 
             _currentScenarioState = ScenarioState.TargetPhase;
 
@@ -98,7 +98,7 @@ namespace RalvaNix.UI
 
             if (CancellablePause(200)) return;
 
-            Blink(1, 200, BacklightRgbColor.White());
+            Blink(1, 200, BacklightRgbColor.White(SettingsModel.Instance.TargetBrightness));
             // Shots start counting only after the whole sequence has been shown.
             _currentScenarioState = ScenarioState.PlayerPhase;
         }
@@ -209,7 +209,7 @@ namespace RalvaNix.UI
                 // Each completed sequence adds a point, so this player's next sequence is one
                 // target longer.
                 _statistic.Statistics[_currentPlayer.PlayerId].Score++;
-                Blink(1, 200, BacklightRgbColor.White());
+                Blink(1, 200, BacklightRgbColor.White(SettingsModel.Instance.TargetBrightness));
                 StartNewRound();
             }
         }

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using RalvaNix.Core;
-using Ookii.Dialogs.Wpf;
 
 namespace RalvaNix.UI
 {

@@ -37,6 +37,10 @@ namespace RalvaNix.UI
             return "ok";
         }
 
+        public void Dispose()
+        {
+        }
+
         public List<IRadioFrequencyTarget> SearchForTargets(int channelNumber)
         {
             var targets = new List<IRadioFrequencyTarget>();

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media;
 using RalvaNix.Core;
-using Ookii.Dialogs.Wpf;
 
 namespace RalvaNix.UI
 {

@@ -1,0 +1,6 @@
+namespace RalvaNix.UI
+{
+    public partial class App
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class SmartNanoRemoteStep1Control
+    {
+        public SmartNanoRemoteStep1Control()
+        {
+            InitializeComponent();
+        }
+    }
+}

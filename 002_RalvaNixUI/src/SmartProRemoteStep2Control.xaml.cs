@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class SmartProRemoteStep2Control
+    {
+        public SmartProRemoteStep2Control()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class UniversalRemoteStep1Control
+    {
+        public UniversalRemoteStep1Control()
+        {
+            InitializeComponent();
+        }
+    }
+}

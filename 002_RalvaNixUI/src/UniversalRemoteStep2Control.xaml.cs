@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class UniversalRemoteStep2Control
+    {
+        public UniversalRemoteStep2Control()
+        {
+            InitializeComponent();
+        }
+    }
+}
