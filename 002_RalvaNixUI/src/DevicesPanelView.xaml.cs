@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class DevicesPanelView
+    {
+        public DevicesPanelView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class EditPlayerDialogView
+    {
+        public EditPlayerDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class LogDialogView
+    {
+        public LogDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalvaNix.UI
+{
+    public partial class OkMessageDialogView
+    {
+        public OkMessageDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}
