@@ -189,8 +189,8 @@ namespace RalvaNix.UI
                     Targets.Except(new[] { target }).ToList()
                         .ForEach(tg => excludedRanges[tg][team].Add(new IntValuesRange(start, end)));
 
-                    // The stored start already has the padding subtracted.
-                    frames.Add(new GameFrame(team, target, start, targetActivityDuration));
+                    // start and end here bound the excluded span; the frame starts at the drawn start.
+                    frames.Add(new GameFrame(team, target, start + targetBufferTime, targetActivityDuration));
                     if (availableRanges.Count > 0)
                     {
                         frameCreated = true;

@@ -16,6 +16,11 @@ namespace RalvaNix.UI
         {
         }
 
+        /// <summary>
+        /// Whether the idle targets glow in the colours of the teams without players
+        /// </summary>
+        protected virtual bool UseBackgroundColorsMode => false;
+
         public override IGameFlow CreateGameFlow()
         {
             // Returns null both when the preconditions fail and when Create reports an error, so
@@ -26,7 +31,7 @@ namespace RalvaNix.UI
             var glow = GetGlowDuration(100);
             _gameFlow = new ArcadeGameFlow(_players.Values.ToList(),
                 _targets.Select(t => t.Target).ToList(), GameDuration,
-                interval, glow, _targetsWorkerCancellationToken, false);
+                interval, glow, _targetsWorkerCancellationToken, UseBackgroundColorsMode);
 
             var cgf = _gameFlow.Create();
             if (!cgf.Ok)

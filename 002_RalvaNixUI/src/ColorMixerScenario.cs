@@ -1,15 +1,15 @@
-using RalvaNix.Core;
-
 namespace RalvaNix.UI
 {
-    public class ColorMixerScenario : GameScenario
+    /// <summary>
+    /// The arcade game with the idle targets lit in the colours of the teams without players;
+    /// only a target lit in the shooter's own team colour scores.
+    /// </summary>
+    public class ColorMixerScenario : ArcadeScenario
     {
         public ColorMixerScenario(GameScenarioDescription scenarioDescription) : base(scenarioDescription)
         {
         }
 
-        protected override void HandleShot(IRadioFrequencyTarget target, IPlayer player)
-        {
-        }
+        protected override bool UseBackgroundColorsMode => true;
     }
 }

@@ -4,11 +4,21 @@ using RalvaNix.Core;
 
 namespace RalvaNix.UI
 {
+    /// <summary>
+    /// Default game flow: no schedule is planned, the scenario adds target frames and shots while
+    /// the game runs. Frames come from worker threads, so the lists are read as copies.
+    /// </summary>
     public class CommonGameFlow : IGameFlow
     {
+        private readonly object _framesLock = new object();
+        private readonly List<IGameFrame> _targetsFrames = new List<IGameFrame>();
+        private readonly List<IGameFrame> _shotsFrames = new List<IGameFrame>();
+
         public CommonGameFlow(List<IRadioFrequencyTarget> targets, List<IPlayer> players, TimeSpan gameDuration)
         {
-            throw new NotImplementedException();
+            Targets = targets;
+            Players = players;
+            GameDuration = gameDuration;
         }
 
         public event Action<IGameFrame> NewShotReceived;
@@ -17,21 +27,72 @@ namespace RalvaNix.UI
         public event Action<GameFlowStateEnum> StateChanged;
         public List<IPlayer> Players { get; }
         public List<IRadioFrequencyTarget> Targets { get; }
-        public List<IGameFrame> TargetsFrames { get; }
-        public List<IGameFrame> ShotsFrames { get; }
+        public List<IGameFrame> TargetsFrames => GetAllTargetsFrames();
+        public List<IGameFrame> ShotsFrames => GetAllShotsFrames();
         public TimeSpan GameDuration { get; }
-        public TimeSpan AverageInterval { get; }
-        public TimeSpan TargetActivityDuration { get; }
-        public DateTime? GameStartTime { get; }
+
+        /// <summary>
+        /// No planned schedule, so no interval or activity duration: both zero.
+        /// </summary>
+        public TimeSpan AverageInterval => TimeSpan.Zero;
+        public TimeSpan TargetActivityDuration => TimeSpan.Zero;
+        public DateTime? GameStartTime { get; private set; }
         public DateTime? GameStopTime { get; set; }
-        public GameFlowStateEnum State { get; }
-        public IResult Create() => throw new NotImplementedException();
-        public void SetStartTime(DateTime startTime) => throw new NotImplementedException();
-        public void ChangeState(GameFlowStateEnum state) => throw new NotImplementedException();
-        public void AddShot(IGameFrame shotFrame) => throw new NotImplementedException();
-        public void AddTargetFrame(IGameFrame targetFrame) => throw new NotImplementedException();
-        public void UpdateTargetFrame(IGameFrame targetFrame) => throw new NotImplementedException();
-        public List<IGameFrame> GetAllShotsFrames() => throw new NotImplementedException();
-        public List<IGameFrame> GetAllTargetsFrames() => throw new NotImplementedException();
+        public GameFlowStateEnum State { get; private set; }
+
+        public IResult Create() => Result.GenerateSuccess();
+
+        public void SetStartTime(DateTime startTime)
+        {
+            GameStartTime = startTime;
+        }
+
+        public void ChangeState(GameFlowStateEnum state)
+        {
+            State = state;
+            StateChanged?.Invoke(state);
+        }
+
+        public void AddShot(IGameFrame shotFrame)
+        {
+            lock (_framesLock)
+            {
+                _shotsFrames.Add(shotFrame);
+            }
+            NewShotReceived?.Invoke(shotFrame);
+        }
+
+        public void AddTargetFrame(IGameFrame targetFrame)
+        {
+            lock (_framesLock)
+            {
+                _targetsFrames.Add(targetFrame);
+            }
+            NewTargetFrameReceived?.Invoke(targetFrame);
+        }
+
+        /// <summary>
+        /// The frame was changed in place by its scenario; this only tells the listeners.
+        /// </summary>
+        public void UpdateTargetFrame(IGameFrame targetFrame)
+        {
+            TargetFrameChanged?.Invoke(targetFrame);
+        }
+
+        public List<IGameFrame> GetAllShotsFrames()
+        {
+            lock (_framesLock)
+            {
+                return new List<IGameFrame>(_shotsFrames);
+            }
+        }
+
+        public List<IGameFrame> GetAllTargetsFrames()
+        {
+            lock (_framesLock)
+            {
+                return new List<IGameFrame>(_targetsFrames);
+            }
+        }
     }
 }

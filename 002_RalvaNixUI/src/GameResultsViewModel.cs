@@ -83,10 +83,11 @@ namespace RalvaNix.UI
                 PlayerStatistic = playerStatistics.OrderByDescending(s => s.Score).First();
             }
 
-            // The draw is judged on the two highest scores whatever the mode. Scores 5, 5 and 2
-            // give IsDraw true even though Descending mode shows the player with 2. A single
-            // player is never a draw.
-            var topTwo = playerStatistics.OrderByDescending(s => s.Score).Take(2).ToList();
+            // The draw is judged on the two best scores by the mode: the highest, or in Descending
+            // mode the lowest positive (zeros last). A single player is never a draw.
+            var topTwo = (scenarioDescription?.ScoreCalculationMode == ScenarioScoreCalculationModeEnum.Descending
+                ? playerStatistics.OrderBy(s => s.Score > 0 ? s.Score : int.MaxValue)
+                : playerStatistics.OrderByDescending(s => s.Score)).Take(2).ToList();
             IsDraw = topTwo.Count == 2 && topTwo[0].Score == topTwo[1].Score;
 
             PreviewCommand = new RelayCommand(o =>

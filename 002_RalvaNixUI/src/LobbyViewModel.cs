@@ -199,20 +199,16 @@ namespace RalvaNix.UI
                 }
             }
 
-            // IsCountDownStarted is set true only here, after the slippage delay. With no
-            // slippage, this method never sets it.
-            if (countDownSlippageMilliseconds > 0)
+            // IsCountDownStarted is set true after the slippage delay, at once when there is none.
+            Task.Run(() =>
             {
-                Task.Run(() =>
-                {
-                    Thread.Sleep(countDownSlippageMilliseconds);
+                Thread.Sleep(countDownSlippageMilliseconds);
 
-                    SyncNotifyExtension.InvokeInUIThread(() =>
-                    {
-                        IsCountDownStarted = true;
-                    }, System.Windows.Threading.DispatcherPriority.Send, false);
-                });
-            }
+                SyncNotifyExtension.InvokeInUIThread(() =>
+                {
+                    IsCountDownStarted = true;
+                }, System.Windows.Threading.DispatcherPriority.Send, false);
+            });
 
             // The decrement is computed on the timer thread and written on the UI thread. The
             // timer suspends itself once zero is reached.

@@ -999,9 +999,8 @@ namespace RalvaNix.UI
             }
 
             var availableCores = RadioFrequencyCores.Where(c => c.Targets.Count > 0).ToList();
-            // This path builds the scenario with its parameterless constructor, unlike the lobby
-            // path, which passes the description.
-            var scenario = Activator.CreateInstance(SelectedScenario.ScenarioType) as GameScenario;
+            // Every scenario constructor takes its description, as on the lobby path.
+            var scenario = Activator.CreateInstance(SelectedScenario.ScenarioType, SelectedScenario) as GameScenario;
 
             scenario.SetGameStopExecutor(GameEngine);
 
