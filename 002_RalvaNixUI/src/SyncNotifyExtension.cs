@@ -11,9 +11,10 @@ namespace RalvaNix.UI
     {
         /// <summary>
         /// Runs the action on the UI thread: at once when already there, else queued, or waited for
-        /// when synchronous
+        /// when synchronous. Queued by default, so a worker never blocks on a UI thread that waits
+        /// for it.
         /// </summary>
-        public static void InvokeInUIThread(Action action, DispatcherPriority priority = DispatcherPriority.Normal, bool synchronous = true)
+        public static void InvokeInUIThread(Action action, DispatcherPriority priority = DispatcherPriority.Normal, bool synchronous = false)
         {
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
