@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 
 namespace RalvaNix.Tests
@@ -64,22 +63,6 @@ namespace RalvaNix.Tests
                 Thread.Sleep(20);
             }
             return true;
-        }
-
-        /// <summary>
-        /// Intel HEX text of an image that starts at flash base, 32 bytes a record
-        /// </summary>
-        public static string ToIntelHex(byte[] image)
-        {
-            var text = new StringBuilder(":020000040800F2\n");
-            for (var offset = 0; offset < image.Length; offset += 32)
-            {
-                var record = new[] { (byte)Math.Min(32, image.Length - offset), (byte)(offset >> 8), (byte)offset, (byte)0 }
-                    .Concat(image.Skip(offset).Take(32)).ToList();
-                record.Add((byte)-record.Sum(b => b));
-                text.Append(':').Append(string.Concat(record.Select(b => b.ToString("X2")))).Append('\n');
-            }
-            return text.Append(":00000001FF\n").ToString();
         }
 
         static string FindStubFolder()

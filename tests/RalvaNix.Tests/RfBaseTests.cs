@@ -112,11 +112,7 @@ namespace RalvaNix.Tests
             return image;
         }
 
-        static string WriteHexFile(string name)
-        {
-            File.WriteAllText(name, RfBase.ToIntelHex(Image()));
-            return name;
-        }
+        static string WriteHexFile(string name) => HexFirmwareTests.WriteImage(name, Image());
 
         /// <summary>
         /// Asserts the flash holds the image, and returns the manufacturing string it was given
