@@ -61,15 +61,21 @@ namespace RalvaNix.Core
             }
         }
 
+        /// <summary>
+        /// The item after current, the first after the last; the default value for an empty list
+        /// </summary>
         public static T GetNextUsingCycle<T>(this List<T> list, T current)
         {
-            return list[(list.IndexOf(current) + 1) % list.Count];
+            return list.Count == 0 ? default : list[(list.IndexOf(current) + 1) % list.Count];
         }
 
+        /// <summary>
+        /// The item before current, the last before the first; the default value for an empty list
+        /// </summary>
         public static T GetPreviousUsingCycle<T>(this List<T> list, T current)
         {
             var index = list.IndexOf(current);
-            return list[index <= 0 ? list.Count - 1 : index - 1];
+            return list.Count == 0 ? default : list[index <= 0 ? list.Count - 1 : index - 1];
         }
     }
 }

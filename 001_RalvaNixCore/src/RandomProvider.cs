@@ -56,10 +56,13 @@ namespace RalvaNix.Core
             return _lastTeam.Value;
         }
 
+        /// <summary>
+        /// The default value for an empty list
+        /// </summary>
         public static T GetRandomItemFromList<T>(this IEnumerable<T> items)
         {
             var list = items.ToList();
-            return list[GetInt(0, list.Count)];
+            return list.Count == 0 ? default : list[GetInt(0, list.Count)];
         }
     }
 }

@@ -101,7 +101,11 @@ namespace RalvaNix.UI
         public int VolumePercent
         {
             get => Sound.VolumePercent;
-            set => ApplySound(new SoundPlayerParameters(Sound.SoundDirectory, Sound.PlayNextTrackAtRandom, Sound.StartAndStopWithScenario, value));
+            set
+            {
+                ApplySound(new SoundPlayerParameters(Sound.SoundDirectory, Sound.PlayNextTrackAtRandom, Sound.StartAndStopWithScenario, value));
+                OnPropertyChanged(nameof(VolumePercent));
+            }
         }
 
         public bool PlayNextTrackAtRandom
