@@ -11,6 +11,24 @@ namespace RalvaNix.Core
     public class ShootingRangeEngine
     {
         /// <summary>
+        /// The cores handed out, with their devices: a firmware update goes through the one that
+        /// holds the port, as a serial port can be opened only once
+        /// </summary>
+        static readonly List<(RadioFrequencyDevice Device, RadioFrequencyCore Core)> _cores = new List<(RadioFrequencyDevice, RadioFrequencyCore)>();
+
+        /// <summary>
+        /// Keeps a core handed out; those whose port was closed (a disposed core) are let go
+        /// </summary>
+        static void Keep(RadioFrequencyDevice device, RadioFrequencyCore core)
+        {
+            lock (_cores)
+            {
+                _cores.RemoveAll(c => !c.Device.ComPort.IsOpen);
+                _cores.Add((device, core));
+            }
+        }
+
+        /// <summary>
         /// Cores that answer on any port, or on the one port asked for
         /// </summary>
         public List<IRadioFrequencyCore> SearchForRadioFrequencyDevices(int? portNumber = null)
@@ -23,6 +41,7 @@ namespace RalvaNix.Core
                 var core = new RadioFrequencyCore(device);
                 if (device.Init() && core.Connect().Connected)
                 {
+                    Keep(device, core);
                     cores.Add(core);
                 }
                 else
@@ -45,6 +64,7 @@ namespace RalvaNix.Core
                 var device = new RadioFrequencyDevice(baseConfiguration.ComPortNumber);
                 var core = new RadioFrequencyCore(device);
                 var isOnline = device.Init() && core.Connect().Connected;
+                Keep(device, core);
                 var targets = (baseConfiguration.Targets ?? new List<RadioTargetConfiguration>())
                     .Select(t => core.CreateTarget(new TargetDeviceId(t.ChannelNumber, t.TargetNumber)))
                     .ToList();
@@ -65,8 +85,23 @@ namespace RalvaNix.Core
                 .ToList();
         }
 
+        /// <summary>
+        /// Flashes through the live core that holds the port, and connects it again afterwards, as
+        /// the flash leaves the base in shutdown; else opens the port for the update alone
+        /// </summary>
         public static IResult UpdateFirmware(int portNumber, string firmwareFilePath)
         {
+            RadioFrequencyCore held;
+            lock (_cores)
+            {
+                held = _cores.LastOrDefault(c => c.Device.PortNumber == portNumber && c.Device.ComPort.IsOpen).Core;
+            }
+            if (held != null)
+            {
+                var result = held.UpdateFirmware(firmwareFilePath);
+                held.Connect();
+                return result;
+            }
             using (var device = new RadioFrequencyDevice(portNumber))
             {
                 if (!device.Init())

@@ -1,13 +1,19 @@
 /* Stand-in helper, not the real thing: an LD_PRELOAD library that lets Mono's SerialPort drive a
    pseudo-terminal as if it were the radio base's serial port. When the kernel refuses them
    (ENOTTY/EINVAL), it answers the modem-line ioctls (TIOCMGET/SET/BIS/BIC), the custom-baud ones
-   (TIOCGSERIAL/TIOCSSERIAL) and tcsetattr with parity; every other call passes through. */
+   (TIOCGSERIAL/TIOCSSERIAL) and tcsetattr with parity. Like a COM port on Windows, a
+   pseudo-terminal open in this process is refused (EBUSY) to a second open; every other call
+   passes through. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
 #include <stdarg.h>
 #include <string.h>
+#include <fcntl.h>
+#include <unistd.h>
 #include <sys/ioctl.h>
+#include <sys/stat.h>
+#include <sys/sysmacros.h>
 #include <termios.h>
 #include <linux/serial.h>
 
@@ -53,4 +59,48 @@ int tcsetattr(int fd, int act, const struct termios *t)
     struct termios plain = *t;
     plain.c_cflag &= ~(PARENB | PARODD);
     return real(fd, act, &plain);
+}
+
+static dev_t held[1024];
+
+/* Pseudo-terminal slaves have majors 136 to 143 */
+static int exclusive(int fd)
+{
+    struct stat st;
+    if (fd < 0 || fd >= 1024 || fstat(fd, &st) != 0 || !S_ISCHR(st.st_mode) || major(st.st_rdev) < 136 || major(st.st_rdev) > 143)
+        return fd;
+    for (int i = 0; i < 1024; i++) {
+        if (held[i] == st.st_rdev) {
+            close(fd);
+            errno = EBUSY;
+            return -1;
+        }
+    }
+    held[fd] = st.st_rdev;
+    return fd;
+}
+
+int open(const char *path, int flags, ...)
+{
+    static int (*real)(const char *, int, ...);
+    mode_t mode = 0;
+    if (flags & (O_CREAT | O_TMPFILE)) {
+        va_list ap;
+        va_start(ap, flags);
+        mode = va_arg(ap, mode_t);
+        va_end(ap);
+    }
+    if (!real)
+        real = (int (*)(const char *, int, ...))dlsym(RTLD_NEXT, "open");
+    return exclusive(real(path, flags, mode));
+}
+
+int close(int fd)
+{
+    static int (*real)(int);
+    if (!real)
+        real = (int (*)(int))dlsym(RTLD_NEXT, "close");
+    if (fd >= 0 && fd < 1024)
+        held[fd] = 0;
+    return real(fd);
 }
