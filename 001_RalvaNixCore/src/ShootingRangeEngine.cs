@@ -17,15 +17,20 @@ namespace RalvaNix.Core
         static readonly List<(RadioFrequencyDevice Device, RadioFrequencyCore Core)> _cores = new List<(RadioFrequencyDevice, RadioFrequencyCore)>();
 
         /// <summary>
-        /// Keeps a core handed out; those whose port was closed (a disposed core) are let go
+        /// The core of the base on a port, connected when it answers. It is kept, and those whose
+        /// port was closed (a disposed core) are let go.
         /// </summary>
-        static void Keep(RadioFrequencyDevice device, RadioFrequencyCore core)
+        static RadioFrequencyCore Open(int portNumber, out bool isOnline)
         {
+            var device = new RadioFrequencyDevice(portNumber);
+            var core = new RadioFrequencyCore(device);
+            isOnline = device.Init() && core.Connect().Connected;
             lock (_cores)
             {
                 _cores.RemoveAll(c => !c.Device.ComPort.IsOpen);
                 _cores.Add((device, core));
             }
+            return core;
         }
 
         /// <summary>
@@ -37,11 +42,9 @@ namespace RalvaNix.Core
             var cores = new List<IRadioFrequencyCore>();
             foreach (var port in ports)
             {
-                var device = new RadioFrequencyDevice(port);
-                var core = new RadioFrequencyCore(device);
-                if (device.Init() && core.Connect().Connected)
+                var core = Open(port, out var isOnline);
+                if (isOnline)
                 {
-                    Keep(device, core);
                     cores.Add(core);
                 }
                 else
@@ -61,10 +64,7 @@ namespace RalvaNix.Core
             var result = new List<RadioBaseConnection>();
             foreach (var baseConfiguration in configuration)
             {
-                var device = new RadioFrequencyDevice(baseConfiguration.ComPortNumber);
-                var core = new RadioFrequencyCore(device);
-                var isOnline = device.Init() && core.Connect().Connected;
-                Keep(device, core);
+                var core = Open(baseConfiguration.ComPortNumber, out var isOnline);
                 var targets = (baseConfiguration.Targets ?? new List<RadioTargetConfiguration>())
                     .Select(t => core.CreateTarget(new TargetDeviceId(t.ChannelNumber, t.TargetNumber)))
                     .ToList();
