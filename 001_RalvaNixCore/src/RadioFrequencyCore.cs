@@ -66,11 +66,18 @@ namespace RalvaNix.Core
                 _state = RadioFrequencyCoreState.Stopped;
                 return;
             }
-            foreach (var group in groups)
+            try
             {
-                // First pass over every group tells HandleResponse to ignore shots and allows up
-                // to 40 retries.
-                SendRequest(group, 40, 1, true);
+                foreach (var group in groups)
+                {
+                    // First pass over every group tells HandleResponse to ignore shots and allows
+                    // up to 40 retries.
+                    SendRequest(group, 40, 1, true);
+                }
+            }
+            catch (Exception)
+            {
+                // Left to the loop below, which recovers the device as for a failed round.
             }
             // Ends only after Stop sets Stopping; the state returns to Stopped once the current
             // round is done.
@@ -222,12 +229,12 @@ namespace RalvaNix.Core
         }
 
         /// <summary>
-        /// Skipped while polling runs. Targets are grouped by GroupIndex; a group mixing channels
-        /// is invalid, and SendRequest ignores invalid groups.
+        /// Skipped while polling runs, or still ends its round after Stop. Targets are grouped by
+        /// GroupIndex; a group mixing channels is invalid, and SendRequest ignores invalid groups.
         /// </summary>
         public void UpdateTargetsInfo(List<IRadioFrequencyTarget> targets)
         {
-            if (_state == RadioFrequencyCoreState.Started)
+            if (_state != RadioFrequencyCoreState.Stopped)
             {
                 return;
             }
@@ -241,11 +248,11 @@ namespace RalvaNix.Core
         /// <summary>
         /// Probes all 50 numbers on the channel, in five groups of ten, each showing its number on
         /// the counter. Returns the targets that answered as valid, or an empty list while polling
-        /// runs.
+        /// runs or still ends its round after Stop.
         /// </summary>
         public List<IRadioFrequencyTarget> SearchForTargets(int channelNumber)
         {
-            if (_state == RadioFrequencyCoreState.Started)
+            if (_state != RadioFrequencyCoreState.Stopped)
             {
                 return new List<IRadioFrequencyTarget>();
             }

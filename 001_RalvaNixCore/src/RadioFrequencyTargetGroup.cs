@@ -38,8 +38,6 @@ namespace RalvaNix.Core
                 return;
             }
             var groupIndex = targets[0].GroupIndex;
-            // A full list of ten is kept in the caller's order, so Targets[i] is slot i only if
-            // the caller passed them that way.
             if (targets.Count < 10)
             {
                 var missingIndices = TargetGroupContainer.GetMissingIndices(targets.Select(t => t.TargetIndexInGroup).ToList());
@@ -52,9 +50,9 @@ namespace RalvaNix.Core
                 var addResult = missingIndices.Select(i => new RadioFrequencyTarget(new TargetDeviceId(channels[0], (groupIndex * 10) + i + 1), true)).ToList();
                 // Adds to the caller's list, not to a copy.
                 targets.AddRange(addResult);
-
-                targets = targets.OrderBy(t => t.TargetIndexInGroup).ToList();
             }
+            // Sorted whether or not placeholders were added, so Targets[i] is slot i.
+            targets = targets.OrderBy(t => t.TargetIndexInGroup).ToList();
             ChannelNumber = channels[0];
             GroupIndex = groupIndex;
             Targets = targets;

@@ -124,8 +124,10 @@ namespace RalvaNix.Core
                     NextAnimationFrame();
                     _autoRotationCounter = 0;
                 }
-
-                _autoRotationCounter++;
+                else
+                {
+                    _autoRotationCounter++;
+                }
             }
         }
     }

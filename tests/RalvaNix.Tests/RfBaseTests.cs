@@ -83,6 +83,26 @@ namespace RalvaNix.Tests
         }
 
         [Fact]
+        public void PollingABaseThatIsGoneStopsAndKeepsSearchOffThePortUntilThen()
+        {
+            IRadioFrequencyCore core;
+            using (new RfBase(43, "1.1"))
+            {
+                core = ConnectTo(43);
+            }
+            using (core)
+            {
+                // The first pass fails to write, and the worker waits to recover the device.
+                Assert.True(core.Run(new List<IRadioFrequencyTarget> { core.CreateTarget(new TargetDeviceId(1, 1)) }).Ok);
+                System.Threading.Thread.Sleep(500);
+                Assert.True(core.Stop().Ok);
+                // The worker still holds the port, so the search does not write to it.
+                Assert.Empty(core.SearchForTargets(1));
+                Assert.True(RfBase.WaitFor(() => core.Run(new List<IRadioFrequencyTarget>()).Message == "The number of channels is more than one"));
+            }
+        }
+
+        [Fact]
         public void SavedBasesAreOnlineOnlyBehindTheStandIn()
         {
             var configuration = new List<RadioBaseConfiguration>

@@ -25,6 +25,9 @@ namespace RalvaNix.Tests
             Assert.All(groups, g => Assert.Equal(2, g.ChannelNumber));
             Assert.All(groups, g => Assert.Equal(Enumerable.Range(0, 10), g.Targets.Select(t => t.TargetIndexInGroup)));
             Assert.Equal(new[] { 11, 13 }, groups[0].Targets.Where(t => !t.IsEmpty).Select(t => t.TargetDeviceId.TargetNumber));
+
+            var fullGroup = new RadioFrequencyTargetGroup(Enumerable.Range(21, 10).Reverse().Select(n => Target(2, n)).ToList());
+            Assert.Equal(Enumerable.Range(0, 10), fullGroup.Targets.Select(t => t.TargetIndexInGroup));
         }
 
         [Fact]
