@@ -224,6 +224,7 @@ namespace RalvaNix.Core
             }
             catch (Exception e)
             {
+                Information = new RFCoreInformation(_device.PortNumber);
                 return new RadioFrequencyCoreConnectResponse(false, new RadioFrequencyResponse(RFCoreResponseEnum.None), null, e.Message);
             }
         }

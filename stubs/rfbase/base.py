@@ -5,8 +5,8 @@ gives the identity block; a 32-byte poll packet gives a 32-byte block with a 3-b
 Boot mode (entered by 0x7F): the STM32 serial-bootloader commands over a 64 KiB flash array.
 Beside the link: COM<port>.state (what requests set, chip UID), COM<port>.shots (lines
 "target.channel team player" to fire), COM<port>.flash (the flash, kept across runs).
-Arguments (env RFBASE_ARGS): port, targets "t.c,t.c", flags "rdp" (start read-protected) and
-"exterase" (offer Extended Erase instead of Erase).
+Arguments (env RFBASE_ARGS): port, targets "t.c,t.c", flags "rdp" (start read-protected),
+"rdplock" (an unprotect does not lift it) and "exterase" (offer Extended Erase instead of Erase).
 """
 import os
 import select
@@ -178,7 +178,7 @@ def boot_command(op):
             return put([NACK])
     elif op == 0x92:  # Readout Unprotect: erases, then the chip resets
         put([ACK])
-        rdp = False
+        rdp = "rdplock" in flags
     else:
         return put([NACK])
     flash = bytearray(b"\xff" * FLASH_SIZE)

@@ -42,6 +42,22 @@ namespace RalvaNix.Tests
         }
 
         [Fact]
+        public void ConnectToABaseThatIsGoneForgetsItsIdentity()
+        {
+            IRadioFrequencyCore core;
+            using (new RfBase(41, "1.1"))
+            {
+                core = ConnectTo(41);
+            }
+            using (core)
+            {
+                Assert.False(((RadioFrequencyCore)core).Connect().Connected);
+                Assert.Null(core.Information.SerialNumber);
+                Assert.Equal(41, core.Information.PortNumber);
+            }
+        }
+
+        [Fact]
         public void SearchFindsTheTargetsOfOneChannel()
         {
             using (new RfBase(42, "1.1,12.1,50.1,2.2"))
@@ -184,6 +200,13 @@ namespace RalvaNix.Tests
                 var result = ShootingRangeEngine.UpdateFirmware(47, WriteHexFile("protected.hex"));
                 Assert.True(result.Ok, result.Message);
                 Assert.Equal("12" + rf.Uid + TodayDateCode, FlashedMfgString(rf));
+            }
+            // A chip that stays protected through all three attempts is not flashed.
+            using (new RfBase(47, "rdp rdplock"))
+            {
+                var result = ShootingRangeEngine.UpdateFirmware(47, WriteHexFile("protected.hex"));
+                Assert.False(result.Ok);
+                Assert.Equal("RDP is active. Try to unlock...", result.Message);
             }
         }
 
