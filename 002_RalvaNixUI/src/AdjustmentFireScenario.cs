@@ -1,5 +1,6 @@
 using RalvaNix.Core;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,14 +28,15 @@ namespace RalvaNix.UI
             public int Counter { get; set; }
         }
 
-        private Dictionary<IRadioFrequencyTarget, TargetInformationModel> _targetModels;
+        // Concurrent, as shots on different targets and the display tasks use it at once.
+        private ConcurrentDictionary<IRadioFrequencyTarget, TargetInformationModel> _targetModels;
 
         public AdjustmentFireScenario(GameScenarioDescription scenarioDescription)
             : base(scenarioDescription)
         {
             TimeToStart = TimeSpan.Zero;
             GameDuration = TimeSpan.FromDays(1);
-            _targetModels = new Dictionary<IRadioFrequencyTarget, TargetInformationModel>();
+            _targetModels = new ConcurrentDictionary<IRadioFrequencyTarget, TargetInformationModel>();
         }
 
         protected override void HandleShot(IRadioFrequencyTarget target, IPlayer player)

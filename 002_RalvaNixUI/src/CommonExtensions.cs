@@ -29,9 +29,11 @@ public static class CommonExtensions
     {
         if (source == null || source.Count == 0 || targets == null || targets.Count == 0) return;
 
-        // The copies start with each target's current items, so the balancing counts what the
-        // targets already hold.
-        var targetsCollections = targets.Where(t => t != null).Select(t => t.ToList()).ToList();
+        // Nulls are dropped from a local list, as in the overload below, so each copy keeps the
+        // index of its target. The copies start with each target's current items, so the balancing
+        // counts what the targets already hold.
+        targets = targets.Where(t => t != null).ToList();
+        var targetsCollections = targets.Select(t => t.ToList()).ToList();
         var newTargetsCollections = new List<List<T>>();
 
         for (var i = 0; i < targets.Count; i++)

@@ -186,7 +186,7 @@ namespace RalvaNix.UI
     #region SlidingPanel
 
     /// <summary>
-    /// Both storyboards are static, so every element that uses SlidingPanelVisible shares them.
+    /// Both storyboards are static, and are built again for each element or width they slide.
     /// </summary>
     private static Storyboard _slidingAnimationStoryboardLeft;
     private static Storyboard _slidingAnimationStoryboardRight;
@@ -275,13 +275,14 @@ namespace RalvaNix.UI
     /// </summary>
     private static void AnimateSlidingPanel(FrameworkElement frameworkElement, SlidingPanelVisibility visibility)
     {
-      // The storyboards are built only once, by the first element that reaches here. They stay
-      // bound to that element and to the ActualWidth it had at that moment. Later calls only Begin
-      // them again.
-      if (_slidingAnimationStoryboardLeft is null || _slidingAnimationStoryboardRight is null)
+      // The storyboards are built for the element and the ActualWidth it has now, and built again
+      // when another element, or this one at another width, reaches here.
+      if (_slidingAnimationStoryboardLeft is null || _slidingAnimationStoryboardRight is null
+          || Storyboard.GetTarget(_slidingAnimationStoryboardLeft.Children[0]) != frameworkElement
+          || ((DoubleAnimation)_slidingAnimationStoryboardLeft.Children[0]).From != frameworkElement.ActualWidth)
       {
         // ActualWidth is 0 before the first layout pass. If this runs that early, both animations
-        // go from 0 to 0 and nothing visibly moves.
+        // go from 0 to 0 and nothing visibly moves; the next change, after layout, slides.
         var animationLeft = new DoubleAnimation(frameworkElement.ActualWidth, 0, TimeSpan.FromMilliseconds(300));
         var animationRight = new DoubleAnimation(0, frameworkElement.ActualWidth, TimeSpan.FromMilliseconds(300));
 

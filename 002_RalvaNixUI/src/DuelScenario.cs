@@ -76,7 +76,10 @@ namespace RalvaNix.UI
 
             Task.Run(() =>
             {
-                var firstTarget = _firstPlayerTargets[0];
+                // The duel may have been decided, and both lists cleared, since this was queued.
+                var firstTarget = _firstPlayerTargets.FirstOrDefault();
+                if (firstTarget == null)
+                    return;
 
                 SwitchOnTarget(firstTarget, _firstPlayer.Team);
 
@@ -87,9 +90,8 @@ namespace RalvaNix.UI
                     // A null duration marks the frame as open. It is completed when the target is
                     // hit.
                     _unfinishedTargetFrames[firstTarget] = new GameFrame(_firstPlayer.Team, firstTarget, time, null);
+                    _gameFlow.AddTargetFrame(_unfinishedTargetFrames[firstTarget]); // Сохранение нового кадра старта
                 }
-
-                _gameFlow.AddTargetFrame(_unfinishedTargetFrames[firstTarget]); // Сохранение нового кадра старта
 
                 // The number shown is how many targets are left, including the one now lit.
                 this.ShowNumber(_firstPlayerTargets);
@@ -103,7 +105,9 @@ namespace RalvaNix.UI
 
             Task.Run(() =>
             {
-                var secondTarget = _secondPlayerTargets[0];
+                var secondTarget = _secondPlayerTargets.FirstOrDefault();
+                if (secondTarget == null)
+                    return;
 
                 SwitchOnTarget(secondTarget, _secondPlayer.Team);
 
@@ -112,9 +116,8 @@ namespace RalvaNix.UI
                 lock (_unfinishedTargetFramesLock)
                 {
                     _unfinishedTargetFrames[secondTarget] = new GameFrame(_secondPlayer.Team, secondTarget, time, null);
+                    _gameFlow.AddTargetFrame(_unfinishedTargetFrames[secondTarget]); // Сохранение нового кадра старта
                 }
-
-                _gameFlow.AddTargetFrame(_unfinishedTargetFrames[secondTarget]); // Сохранение нового кадра старта
 
                 this.ShowNumber(_secondPlayerTargets);
             });

@@ -35,8 +35,23 @@ namespace RalvaNix.UI
             _players = players;
 
             CurrentCulture = LanguageManager.Instance.CurrentLanguage;
-            // Keeps CurrentCulture in step when the language changes.
-            LanguageManager.Instance.LocalizationChanged += (s, e) => CurrentCulture = LanguageManager.Instance.CurrentLanguage;
+            // Keeps CurrentCulture in step when the language changes. The handler holds the item
+            // weakly, so the items of each reload of the list are not kept alive by the singleton;
+            // one that is gone has its handler taken off at the next change.
+            var item = new WeakReference<HistoryGameItemViewModel>(this);
+            EventHandler localizationChanged = null;
+            localizationChanged = (s, e) =>
+            {
+                if (item.TryGetTarget(out var target))
+                {
+                    target.CurrentCulture = LanguageManager.Instance.CurrentLanguage;
+                }
+                else
+                {
+                    LanguageManager.Instance.LocalizationChanged -= localizationChanged;
+                }
+            };
+            LanguageManager.Instance.LocalizationChanged += localizationChanged;
         }
 
         public GameScenarioDescription GetScenarioDescription()

@@ -64,9 +64,10 @@ namespace RalvaNix.UI
                 }
 
                 isCurrentlyTarget = _targetModels[target] == player;
+                // Set inside the lock, so of two shots arriving together only one decides.
+                _nextShotReceived = true;
             }
 
-            _nextShotReceived = true;
             HandleHit(target, player, isCurrentlyTarget);
         }
 

@@ -17,6 +17,7 @@ namespace RalvaNix.UI
     public class LobbyViewModel : NavigationViewModel
     {
         private Timer _countDownTimer;
+        private CancellationTokenSource _countDownCancellation;
         private Timer _gameTimer;
         private bool _isCountDownStarted;
         private bool _isGameStarted;
@@ -147,6 +148,9 @@ namespace RalvaNix.UI
 
         private void StopCountDownTimer()
         {
+            // Cancelled before the flag is cleared, so a countdown still waiting out its slippage
+            // does not show itself after the stop.
+            _countDownCancellation?.Cancel();
             SyncNotifyExtension.InvokeInUIThread(() => { IsCountDownStarted = false; }, System.Windows.Threading.DispatcherPriority.Send, false);
             // Change(-1, -1) is an infinite due time and period. This suspends the timer without
             // disposing it. The null check covers a timer that was never created.
@@ -199,14 +203,19 @@ namespace RalvaNix.UI
                 }
             }
 
-            // IsCountDownStarted is set true after the slippage delay, at once when there is none.
+            // IsCountDownStarted is set true after the slippage delay, at once when there is none,
+            // unless the game was stopped meanwhile.
+            var countDownCancellation = _countDownCancellation = new CancellationTokenSource();
             Task.Run(() =>
             {
                 Thread.Sleep(countDownSlippageMilliseconds);
 
                 SyncNotifyExtension.InvokeInUIThread(() =>
                 {
-                    IsCountDownStarted = true;
+                    if (!countDownCancellation.IsCancellationRequested)
+                    {
+                        IsCountDownStarted = true;
+                    }
                 }, System.Windows.Threading.DispatcherPriority.Send, false);
             });
 

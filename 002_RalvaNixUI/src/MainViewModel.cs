@@ -216,6 +216,11 @@ namespace RalvaNix.UI
             DebugLog.NewMessage += (message) => SyncNotifyExtension.InvokeInUIThread(() => AppendText(message));
             GameEngine = new GameEngine(SoundController);
 
+            // Set before the devices load, so their cores get it.
+            _targetRemovedCallback = () =>
+            {
+                UpdatePlayersInformation();
+            };
             // Devices load on a worker thread and may finish after this constructor returns.
             // Players load synchronously.
             LoadDevicesFromConfiguration();
@@ -324,10 +329,6 @@ namespace RalvaNix.UI
                 UpdatePlayersInformation();
             });
 
-            _targetRemovedCallback = () =>
-            {
-                UpdatePlayersInformation();
-            };
             // Any non-null update marks an update as available. A null one clears the flag.
             ApplicationUpdater.UpdateReceived += u => IsUpdateAvailable = u != null;
 
@@ -533,6 +534,9 @@ namespace RalvaNix.UI
                 return;
             }
 
+            // Cleared first, so the commands come back even when the targets were removed meanwhile.
+            _playersIdentificationInProgress = false;
+
             // Offline cores are included here, so handlers attached before a core went offline are
             // still removed.
             var radioFrequencyCores = RadioFrequencyCores.Where(c => c.Targets?.Count > 0).ToList();
@@ -540,8 +544,6 @@ namespace RalvaNix.UI
             {
                 return;
             }
-
-            _playersIdentificationInProgress = false;
 
             foreach (var core in radioFrequencyCores)
             {
@@ -725,7 +727,7 @@ namespace RalvaNix.UI
 
         private void Test(object obj)
         {
-            RadioFrequencyCores[0].Core.RunSingleAction();
+            RadioFrequencyCores.FirstOrDefault()?.Core.RunSingleAction();
         }
 
         private void SearchForDevices(object obj)
@@ -944,11 +946,12 @@ namespace RalvaNix.UI
 
             var availableCores = RadioFrequencyCores.Where(c => c.Targets.Count > 0).ToList();
             var game = GameEngine.StartGame(availableCores, Scenario, PlayersUsedInGame.ToList(), Statistic);
-            // IsGameStarted is set only when the engine returns a game flow.
-            if (game != null)
+            // Without a game flow from the engine no game started.
+            if (game == null)
             {
-                IsGameStarted = true;
+                return Result.GenerateFail(LocalizationHelper.GetTitleByKey("CannotCreateGameTitle"));
             }
+            IsGameStarted = true;
 
             if (ScenarioPreviewWindow != null)
             {
@@ -990,7 +993,8 @@ namespace RalvaNix.UI
                 return;
             }
 
-            PlayersUsedInGame = GetPlayersUsedInGame();
+            // Refreshes PlayersUsedInGame and the Statistic the game is given.
+            CreateStatistic();
 
             if (PlayersUsedInGame.Count == 0)
             {
@@ -1005,6 +1009,10 @@ namespace RalvaNix.UI
             scenario.SetGameStopExecutor(GameEngine);
 
             _gameFlow = GameEngine.StartGame(availableCores, scenario, PlayersUsedInGame.ToList(), Statistic);
+            if (_gameFlow != null)
+            {
+                IsGameStarted = true;
+            }
             UpdateGameFlowOnPreviewWindow(_gameFlow);
         }
 

@@ -192,13 +192,13 @@ namespace RalvaNix.UI
                 }
 
                 isCorrect = _targetModels[target] == player;
+                // Set inside the lock, so of two hits arriving together only one scores. It ends
+                // the round loop once its current glow pause is over.
+                _nextShotReceived = isCorrect;
             }
 
             if (isCorrect)
             {
-                // Ends the round loop once its current glow pause is over.
-                _nextShotReceived = true;
-
                 SwitchOnTargetWithWhiteColor(target, BackLightBrightnessEnum.High);
                 DoBeepIfEnabled(target);
                 _statistic.Statistics[player.PlayerId].Score++;

@@ -55,8 +55,16 @@ namespace RalvaNix.UI
 
             Closed += (s, e) =>
             {
-                // Clearing the flag ends the live-update loop started in GameFlow_StateChanged.
+                // Clearing the flag ends the live-update loop started in GameFlow_StateChanged, and
+                // the flow no longer draws onto the closed window.
                 _gameStarted = false;
+                if (_gameFlow != null)
+                {
+                    _gameFlow.NewShotReceived -= GameFlow_NewShotReceived;
+                    _gameFlow.NewTargetFrameReceived -= GameFlow_NewTargetFrameReceived;
+                    _gameFlow.TargetFrameChanged -= GameFlow_TargetFrameChanged;
+                    _gameFlow.StateChanged -= GameFlow_StateChanged;
+                }
             };
             
             Closing += (s, e) =>
@@ -216,11 +224,11 @@ namespace RalvaNix.UI
                 return 0;
             }
 
-            // Bar height grows with the target count and is capped when the count reaches 15: 6
-            // targets give 0.4, 15 or more give 0.8, none gives 0.
+            // Bar height grows with the target count and is capped at 0.8 from 12 targets: 6
+            // targets give 0.4, 12 or more give 0.8, none gives 0.
             var polygonHeightVal = _gameFlow.Targets.Count / 15d;
 
-            if (polygonHeightVal >= 1)
+            if (polygonHeightVal > 0.8)
             {
                 polygonHeightVal = 0.8;
             }
@@ -333,9 +341,15 @@ namespace RalvaNix.UI
                 UpdateDynamics();
                 return;
             }
+            // Set before the loop starts, so a Stopped that follows at once still ends it, and a
+            // loop already running is not joined by another.
+            if (_gameStarted)
+            {
+                return;
+            }
+            _gameStarted = true;
             Task.Run(() =>
             {
-                _gameStarted = true;
                 // Runs until the game stops or the window closes; each pass sleeps 200 ms, so the
                 // view updates about five times a second.
                 while (_gameStarted)

@@ -267,12 +267,14 @@ namespace RalvaNix.UI
     {
       try
       {
-        var xmlSerializer = XmlSerializer.FromTypes(new[] { typeof(SettingsModel) })[0];
+        // This constructor reuses the serializer it generated on the first save.
+        var xmlSerializer = new XmlSerializer(typeof(SettingsModel));
 
-        // FileMode.Create truncates an existing file or creates a new one. The data directory must
-        // already exist, or this throws and the save is only logged.
-        using var fs = new FileStream(_settingsAbsoluteFilePath, FileMode.Create);
-        xmlSerializer.Serialize(fs, this);
+        // Serialized in memory first, so a failure leaves the file as it was. The data directory
+        // must already exist, or the write throws and the save is only logged.
+        using var ms = new MemoryStream();
+        xmlSerializer.Serialize(ms, this);
+        File.WriteAllBytes(_settingsAbsoluteFilePath, ms.ToArray());
       }
       catch (Exception ex)
       {

@@ -44,8 +44,8 @@ namespace RalvaNix.UI
 
 		public void AddTracks(string directory)
 		{
-			// Reset first so that a missing directory leaves an empty list instead of the previous
-			// tracks.
+			// Reset first so that a missing directory leaves an empty list and no current track
+			// instead of the previous ones.
 			_tracks = new List<SoundPlayerTrack>();
 			
 			if (!Directory.Exists(directory))
@@ -53,6 +53,8 @@ namespace RalvaNix.UI
 				directory = _defaultSoundDirectory;
 				if (!Directory.Exists(directory))
 				{
+					_currentTrack = null;
+					TrackChanged?.Invoke(_currentTrack);
 					return;
 				}
 			}

@@ -111,11 +111,23 @@ namespace RalvaNix.UI
 			ModalController.Instance.ShowLoadingIndicator(System.TimeSpan.FromSeconds(15));
 
 			// UpdateFirmware takes a file path, so the image is written to the data directory
-			// under its resource name and deleted once the call returns.
+			// under its resource name and deleted once the call returns. A failure to write or
+			// flash is shown as a failed update.
 			var tempPath = Path.Combine(PathManager.RalvaNixDataDirectory, SelectedFirmware.FirmwarePath);
-			File.WriteAllBytes(tempPath, firmwareBytes);
-			var result = ShootingRangeEngine.UpdateFirmware(SelectedDevice.Number, tempPath);
-			File.Delete(tempPath);
+			IResult result;
+			try
+			{
+				File.WriteAllBytes(tempPath, firmwareBytes);
+				result = ShootingRangeEngine.UpdateFirmware(SelectedDevice.Number, tempPath);
+			}
+			catch (System.Exception e)
+			{
+				result = Result.GenerateFail(e.Message);
+			}
+			finally
+			{
+				File.Delete(tempPath);
+			}
 
 			ModalController.Instance.HideLoadingIndicator();
 
