@@ -110,7 +110,7 @@ namespace RalvaNix.Tests
             {
                 // The first pass fails to write, and the worker waits to recover the device.
                 Assert.True(core.Run(new List<IRadioFrequencyTarget> { core.CreateTarget(new TargetDeviceId(1, 1)) }).Ok);
-                System.Threading.Thread.Sleep(500);
+                System.Threading.Thread.Sleep(1000);
                 Assert.True(core.Stop().Ok);
                 // The worker still holds the port, so the search does not write to it.
                 Assert.Empty(core.SearchForTargets(1));
