@@ -27,6 +27,17 @@ namespace RalvaNix.Tests
 
         static IRadioFrequencyCore ConnectTo(int port) => new ShootingRangeEngine().SearchForRadioFrequencyDevices(port).Single();
 
+        /// <summary>
+        /// A core connected to a base that is then gone: its port stays open with nothing behind it
+        /// </summary>
+        static IRadioFrequencyCore ConnectToABaseThenRemoveIt(int port)
+        {
+            using (new RfBase(port, "1.1"))
+            {
+                return ConnectTo(port);
+            }
+        }
+
         [Fact]
         public void ConnectReadsTheBaseIdentity()
         {
@@ -44,12 +55,7 @@ namespace RalvaNix.Tests
         [Fact]
         public void ConnectToABaseThatIsGoneForgetsItsIdentity()
         {
-            IRadioFrequencyCore core;
-            using (new RfBase(41, "1.1"))
-            {
-                core = ConnectTo(41);
-            }
-            using (core)
+            using (var core = ConnectToABaseThenRemoveIt(41))
             {
                 Assert.False(((RadioFrequencyCore)core).Connect().Connected);
                 Assert.Null(core.Information.SerialNumber);
@@ -101,12 +107,7 @@ namespace RalvaNix.Tests
         [Fact]
         public void PollingABaseThatIsGoneStopsAndKeepsSearchOffThePortUntilThen()
         {
-            IRadioFrequencyCore core;
-            using (new RfBase(43, "1.1"))
-            {
-                core = ConnectTo(43);
-            }
-            using (core)
+            using (var core = ConnectToABaseThenRemoveIt(43))
             {
                 // The first pass fails to write, and the worker waits to recover the device.
                 Assert.True(core.Run(new List<IRadioFrequencyTarget> { core.CreateTarget(new TargetDeviceId(1, 1)) }).Ok);
