@@ -2,7 +2,6 @@ namespace RalvaNix.Core
 {
     using System;
     using System.Collections.Generic;
-    using System.IO.Ports;
 
     /// <summary>
     /// Радиоканал управления

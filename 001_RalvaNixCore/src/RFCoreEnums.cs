@@ -1,7 +1,5 @@
 namespace RalvaNix.Core
 {
-    using System.IO.Ports;        
-
     /// <summary>
     /// Ответ мишени
     /// </summary>
