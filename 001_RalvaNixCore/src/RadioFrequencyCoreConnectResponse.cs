@@ -9,19 +9,19 @@ namespace RalvaNix.Core
         public RadioFrequencyCoreConnectResponse(
             bool connected,
             RadioFrequencyResponse response,
-            RFCoreInformation infomation,
+            RFCoreInformation information,
             string message
             )
         {
             Response = response;
-            Infomation = infomation;
+            Information = information;
             Message = message;
             Connected = connected;
         }
 
         public bool Connected { get;  }
         public RadioFrequencyResponse Response { get;  }
-        public RFCoreInformation Infomation { get;  }
+        public RFCoreInformation Information { get;  }
         public string Message { get;  }
     }
 }
