@@ -229,9 +229,9 @@ namespace RalvaNix.Core
                     var block = i * 0x100;
                     if (!fw.IsBlockEmpty(block, 0x100))
                     {
-                        if (!Chip.WriteMemory(0x08000000 + block, fw.BinaryData, block, 0x100))
+                        if (!Chip.WriteMemory(ICSP.FLASH_BASE + block, fw.BinaryData, block, 0x100))
                             return new RadioFrequencyUpdateFirmwareResponse(OperationResultEnum.Failed, "Chip -> WriteMemory failed");
-                        if (!Chip.VerifyMemory(0x08000000 + block, fw.BinaryData, block, 0x100))
+                        if (!Chip.VerifyMemory(ICSP.FLASH_BASE + block, fw.BinaryData, block, 0x100))
                             return new RadioFrequencyUpdateFirmwareResponse(OperationResultEnum.Failed, "Chip -> VerifyMemory failed");
                     }
                 }
