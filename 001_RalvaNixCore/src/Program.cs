@@ -76,26 +76,27 @@ namespace RalvaNix.Core
 				return false;
 			// Разделитель должен быть на 2-му или 3-м символе
 			int ptr = arg.IndexOf('.');
-			// Rejects a dot at the start or end, so both group and index are non-empty.
+			// Rejects a dot at the start or end, so both target number and channel are non-empty.
 			if (ptr <= 0 || ptr == arg.Length - 1)
 				return false;
-			// Группа
-			string sg = arg.Substring(0, ptr);
-			// Индекс
-			string si = arg.Substring(ptr + 1);
+			// Номер мишени
+			string numberText = arg.Substring(0, ptr);
+			// Канал
+			string channelText = arg.Substring(ptr + 1);
 			// Перекодировка
-			int group;
-			if (!int.TryParse(sg, out group))
+			int number;
+			if (!int.TryParse(numberText, out number))
 				return false;
-			int index;
-			if (!int.TryParse(si, out index))
+			int channel;
+			if (!int.TryParse(channelText, out channel))
 				return false;
 			// Проверка корректности на соответствие документации
-			if (group < 1 || group > 50 || index <= 0 || index > 5)
+			if (number < 1 || number > 50 || channel <= 0 || channel > 5)
 				return false;
 			// Все нормально
-			TargetID = index + (group * 256);
-			// Group goes in the high byte and index in the low byte: "22.1" gives 22*256+1 = 5633.
+			TargetID = channel + (number * 256);
+			// Target number goes in the high byte and channel in the low byte: "22.1" gives
+			// 22*256+1 = 5633.
 			return true;
 		}
 
