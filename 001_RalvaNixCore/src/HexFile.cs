@@ -140,7 +140,7 @@ namespace RalvaNix.Core
 						return (int)(ptr - baseAddr);
 					// Type 4 sets the upper 16 address bits, e.g. 0x0800 becomes 0x08000000.
 					case 4:	// Расширенна яадресация
-						upperAddr = (uint)((uint)code[4] * 256 + code[5]) << 16;
+						upperAddr = (uint)(code[4] * 256 + code[5]) << 16;
 						break;
 					// Start address records are accepted but ignored; any other record type
 					// rejects the file.

@@ -217,7 +217,7 @@ namespace RalvaNix.Core
                 var name = idString.Substring(0, 24);
                 var week = idString.Substring(24, 2).ToInt(0);
                 // Prefixes "20" to the two year digits. Example: "0719" gives week 7 of 2019.
-                var year = $"{20}{idString.Substring(26)}".ToInt(0);
+                var year = $"20{idString.Substring(26)}".ToInt(0);
                 var date = year.FirstDateOfWeek(week);
                 Information = new RFCoreInformation(firmwareMajorVersion, firmwareMinorVersion, name, date, _device.PortNumber);
                 return new RadioFrequencyCoreConnectResponse(true, response, Information, null);
@@ -389,7 +389,7 @@ namespace RalvaNix.Core
                     default:
                         // 0x30–0x37 are TRACE1–TRACE8. They are returned as None so callers keep
                         // reading.
-                        if (value >= 0x30 && value <= 55)
+                        if (value >= 0x30 && value <= 0x37)
                         {
                             return new RadioFrequencyResponse(RFCoreResponseEnum.None, $"TRACE{value - 0x30 + 1}");
                         }

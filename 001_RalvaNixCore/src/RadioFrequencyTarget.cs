@@ -80,7 +80,7 @@ namespace RalvaNix.Core
             HandleResponse(newResponse, ignoreShots);
 
             // Exponential average: from 10 ms, a 110 ms sample moves it to 11 ms.
-            var averageDuration = (AverageRequestDuration * (RequestsInAverageCalculation-1) + (int) requestDurationMs) / RequestsInAverageCalculation;
+            var averageDuration = (AverageRequestDuration * (RequestsInAverageCalculation-1) + requestDurationMs) / RequestsInAverageCalculation;
             AverageRequestDuration = averageDuration;
 
             // A valid reply adds 100, an invalid one adds 0, so quality tends toward the

@@ -96,11 +96,8 @@ namespace RalvaNix.Core
 
         public BackLightBrightnessEnum Blue { get; set; }
 
-        /// <summary>
-        /// Red and Green are compared as ints and Blue as the Off member; both work only if Off is
-        /// 0.
-        /// </summary>
-        public bool IsOff => (int)Red == 0 && (int)Green == 0 && Blue == BackLightBrightnessEnum.Off;
+        public bool IsOff => Red == BackLightBrightnessEnum.Off && Green == BackLightBrightnessEnum.Off
+            && Blue == BackLightBrightnessEnum.Off;
 
         public static BacklightRgbColor White(BackLightBrightnessEnum brightness)
         {

@@ -5,14 +5,14 @@ namespace RalvaNix.Core
     /// </summary>
     public class SegmentIndicator
     {
-        #region  Contants
+        #region  Constants
 
         /// <summary>
         /// Display code for blank.
         /// </summary>
         public const int OffValue = 0x7F;
 
-        #endregion  // Contants
+        #endregion  // Constants
 
         #region Ctor
 

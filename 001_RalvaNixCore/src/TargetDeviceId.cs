@@ -44,9 +44,8 @@ namespace RalvaNix.Core
 
         public override bool Equals(object obj)
         {
-            if (obj is TargetDeviceId)
+            if (obj is TargetDeviceId other)
             {
-                var other = (TargetDeviceId)obj;
                 return this.Id == other.Id;
             }
             return false;
