@@ -12,7 +12,7 @@ namespace RalvaNix.UI
 		/// Both selections start at 1 so they match the first entry of each list.
 		/// </summary>
 		private int _selectedTargetNumber = 1;
-		private int _selecteTargetChannel = 1;
+		private int _selectedTargetChannel = 1;
 
 		public AddTargetViewModel()
 		{
@@ -28,8 +28,8 @@ namespace RalvaNix.UI
 
 		public int SelectedTargetChannel
 		{
-			get => _selecteTargetChannel;
-			set => SetField(ref _selecteTargetChannel, value);
+			get => _selectedTargetChannel;
+			set => SetField(ref _selectedTargetChannel, value);
 		}
 
 		public List<int> TargetNumbers { get; }

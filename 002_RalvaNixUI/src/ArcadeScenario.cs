@@ -33,10 +33,10 @@ namespace RalvaNix.UI
                 _targets.Select(t => t.Target).ToList(), GameDuration,
                 interval, glow, _targetsWorkerCancellationToken, UseBackgroundColorsMode);
 
-            var cgf = _gameFlow.Create();
-            if (!cgf.Ok)
+            var createResult = _gameFlow.Create();
+            if (!createResult.Ok)
             {
-                DebugLog.Write(cgf.Message);
+                DebugLog.Write(createResult.Message);
                 return null;
             }
 

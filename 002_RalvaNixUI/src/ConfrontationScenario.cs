@@ -86,12 +86,12 @@ namespace RalvaNix.UI
 
                 // True when the hit changes the target's colour, and only then does the target
                 // beep.
-                var isAlreadyTargetLit = _targetColors[target] != player.Team;
+                var changesColor = _targetColors[target] != player.Team;
 
                 _targetColors[target] = player.Team;
                 SwitchOnTarget(target, player.Team, BlinkModeEnum.Permanent);
 
-                if (isAlreadyTargetLit)
+                if (changesColor)
                 {
                     DoBeepIfEnabled(target);
                 }

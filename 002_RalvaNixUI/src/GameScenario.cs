@@ -209,7 +209,7 @@ namespace RalvaNix.UI
 
             int? milliseconds = frame.ActivityDurationMilliseconds;
 
-            Core.ThreadExtensions.Sleep(milliseconds.GetValueOrDefault(Int32.MaxValue), _targetsWorkerCancellationToken.Token);
+            ThreadExtensions.Sleep(milliseconds.GetValueOrDefault(Int32.MaxValue), _targetsWorkerCancellationToken.Token);
 
             // On cancellation the target is left lit. Stop resets all targets afterwards.
             if (_targetsWorkerCancellationToken.IsCancellationRequested)
@@ -505,7 +505,7 @@ namespace RalvaNix.UI
             {
                 target.Target.ShotReceived += Target_ShotReceived;
                 target.Target.ShotReceived += Target_AnyShotReceived;
-                target.Target.TargetInfoChanged += Target_AverageRequestDurationChanged;
+                target.Target.TargetInfoChanged += Target_TargetInfoChanged;
                 target.Target.TargetStateChanged += Target_TargetStateChanged;
             }
         }
@@ -516,7 +516,7 @@ namespace RalvaNix.UI
             {
                 target.Target.ShotReceived -= Target_ShotReceived;
                 target.Target.ShotReceived -= Target_AnyShotReceived;
-                target.Target.TargetInfoChanged -= Target_AverageRequestDurationChanged;
+                target.Target.TargetInfoChanged -= Target_TargetInfoChanged;
                 target.Target.TargetStateChanged -= Target_TargetStateChanged;
             }
         }
@@ -543,10 +543,7 @@ namespace RalvaNix.UI
             HandleAnyShot(target, player);
         }
 
-        /// <summary>
-        /// Despite the name, this also copies battery charge and radio quality.
-        /// </summary>
-        private void Target_AverageRequestDurationChanged(IRadioFrequencyTarget target,  int batteryCharge, int averageRequestDuration, int radioQualityPercentage)
+        private void Target_TargetInfoChanged(IRadioFrequencyTarget target,  int batteryCharge, int averageRequestDuration, int radioQualityPercentage)
         {
             // Matches by device id. SingleOrDefault throws if two view models share one.
             RadioFrequencyTargetViewModel targetViewModel = _targets.SingleOrDefault(t => t.Target.TargetDeviceId == target.TargetDeviceId);
@@ -579,8 +576,8 @@ namespace RalvaNix.UI
 
             // Rounds TimeToStart with ToInt and caps the digit countdown at 9 steps. Any time
             // beyond 9 s is spent in the rotation animation instead.
-            int ts = TimeToStart.TotalSeconds.ToInt();
-            int countdownSeconds = ts > 9 ? 9 : ts;
+            int timeToStartSeconds = TimeToStart.TotalSeconds.ToInt();
+            int countdownSeconds = timeToStartSeconds > 9 ? 9 : timeToStartSeconds;
 
             // prePause is the slack between now and the point TimeToStart before gameStartTime. It
             // is negative if the call comes late.
@@ -589,8 +586,8 @@ namespace RalvaNix.UI
 
             // Example: TimeToStart 15 s, gameStartTime 16 s away: prePause 1000, this 6000,
             // rotation 7000 ms. Then 8×1000 + 600 + 400 = 9000 ms, ending at gameStartTime.
-            int additionPauseSeconds = (ts-9) * 1000;
-            int additionPauseMilliseconds = additionPauseSeconds > 0 ? additionPauseSeconds + prePause : prePause;
+            int pauseBeyondCountdownMilliseconds = (timeToStartSeconds-9) * 1000;
+            int additionPauseMilliseconds = pauseBeyondCountdownMilliseconds > 0 ? pauseBeyondCountdownMilliseconds + prePause : prePause;
 
             // A zero or negative total skips the rotation, so a late call goes straight to the
             // digits.

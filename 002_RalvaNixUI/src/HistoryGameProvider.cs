@@ -77,31 +77,31 @@ namespace RalvaNix.UI
         /// <returns>Название сценария</returns>
         public static string GetLastScenario()
         {
-            string defaultScenateName = GameScenarioProvider.DefaultScenario.Name;
+            string defaultScenarioName = GameScenarioProvider.DefaultScenario.Name;
             string historyPath = PathManager.RalvaNixGameHistoryDirectory;
             if (!Directory.Exists(historyPath))
             {
                 Directory.CreateDirectory(historyPath);
-                return defaultScenateName;
+                return defaultScenarioName;
             }
 
-            DirectoryInfo[] yearDirectory = new DirectoryInfo(historyPath).GetDirectories("*", SearchOption.TopDirectoryOnly);
-            if (yearDirectory.Length == 0)
+            DirectoryInfo[] monthDirectories = new DirectoryInfo(historyPath).GetDirectories("*", SearchOption.TopDirectoryOnly);
+            if (monthDirectories.Length == 0)
             {
-                return defaultScenateName;
+                return defaultScenarioName;
             }
             // Takes the top-level folder written most recently, then the newest file in it by
             // creation time.
-            DirectoryInfo dir = yearDirectory.OrderByDescending(d => d.LastWriteTime).First();
+            DirectoryInfo dir = monthDirectories.OrderByDescending(d => d.LastWriteTime).First();
             FileInfo[] files = dir.GetFiles("*.bin", SearchOption.AllDirectories);
             if (files.Length == 0)
             {
-                return defaultScenateName;
+                return defaultScenarioName;
             }
 
             // Only the file name is read. If it can't be parsed, the default scenario name is
             // returned.
-            return HistoryGameItemViewModel.FromFileName(files.OrderByDescending(f => f.CreationTime).First().Name)?.Scenario ?? defaultScenateName;
+            return HistoryGameItemViewModel.FromFileName(files.OrderByDescending(f => f.CreationTime).First().Name)?.Scenario ?? defaultScenarioName;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace RalvaNix.UI
     public class LevelUpScenario : MovingTargetScenario
     {
         private readonly int _defaultGlowDuration = 500;
-        private double _targetActitvityFromInitialValue = 1000;
+        private double _targetActivityFromInitialValue = 1000;
         private int _currentLevel = 1;
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace RalvaNix.UI
 
         protected override void StartWorkerInternal()
         {
-            _targetActitvityFromInitialValue = GetGlowDuration(_defaultGlowDuration).TotalMilliseconds;
+            _targetActivityFromInitialValue = GetGlowDuration(_defaultGlowDuration).TotalMilliseconds;
             _currentLevel = 1;
             UpdateLevelOnTargets();
 
@@ -120,8 +120,8 @@ namespace RalvaNix.UI
         /// </summary>
         private RoundParameters GenerateFromLevel(int level)
         {
-            var activityFrom = _targetActitvityFromInitialValue / 3;
-            var activityTo = (_targetActitvityFromInitialValue + 1000) / 3;
+            var activityFrom = _targetActivityFromInitialValue / 3;
+            var activityTo = (_targetActivityFromInitialValue + 1000) / 3;
 
             var fromInt = (activityFrom / level  + activityFrom).ToInt();
             var toInt = (activityTo / level  + activityTo).ToInt();

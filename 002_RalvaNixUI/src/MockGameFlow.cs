@@ -33,26 +33,26 @@ namespace RalvaNix.UI
 
         private static List<IGameFrame> GetFrames(List<IPlayer> players, List<IRadioFrequencyTarget> targets, bool isTargetFrame)
         {
-            var shotFrames = new List<IGameFrame>();
+            var frames = new List<IGameFrame>();
             foreach(var target in targets)
             {
                 for(int i = 0; i < 50; i++)
                 {
                     var player = RandomProvider.GetRandomItemFromList(players);
-                    // kg shifts each frame's time value away from the whole-thousand mark. For
-                    // example, i = 3 and kg = -150 give 3150.
-                    var kg = RandomProvider.GetInt(0, 800) - 400;
-                    var rssi = RandomProvider.GetInt(200, 500);
-                    // Only target frames carry the rssi value; shot frames use the overload
+                    // jitter shifts each frame's time value away from the whole-thousand mark. For
+                    // example, i = 3 and jitter = -150 give 3150.
+                    var jitter = RandomProvider.GetInt(0, 800) - 400;
+                    var activityDuration = RandomProvider.GetInt(200, 500);
+                    // Only target frames carry the activity duration; shot frames use the overload
                     // without it.
                     var frame = isTargetFrame
-                        ? new GameFrame(player.Team, target, i * 1000 - kg, rssi)
-                        : new GameFrame(player.Team, target, i * 1000 - kg);
-                    shotFrames.Add(frame);
+                        ? new GameFrame(player.Team, target, i * 1000 - jitter, activityDuration)
+                        : new GameFrame(player.Team, target, i * 1000 - jitter);
+                    frames.Add(frame);
                 }
             }
 
-            return shotFrames;
+            return frames;
         }
 
         public DateTime? GameStartTime { get; private set; }

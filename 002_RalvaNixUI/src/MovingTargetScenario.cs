@@ -119,7 +119,7 @@ namespace RalvaNix.UI
                 var frameStartDate = System.DateTime.Now;
                 // GameStartTime.Value throws when unset, so the loop relies on the game having
                 // started.
-                var throughMillisecondsCount = (frameStartDate - _gameFlow.GameStartTime.Value).TotalMilliseconds.ToInt();
+                var millisecondsCountFromStart = (frameStartDate - _gameFlow.GameStartTime.Value).TotalMilliseconds.ToInt();
 
                 // Frames are opened and closed under the lock that subclasses share.
                 lock (_unfinishedTargetFramesLock)
@@ -127,7 +127,7 @@ namespace RalvaNix.UI
                     _unfinishedTargetFrames[current.Target] = new GameFrame(
                         _player.Team,
                         current.Target,
-                        throughMillisecondsCount);
+                        millisecondsCountFromStart);
 
                     _gameFlow.AddTargetFrame(_unfinishedTargetFrames[current.Target]);
                 }

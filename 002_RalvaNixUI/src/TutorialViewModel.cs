@@ -42,10 +42,10 @@ namespace RalvaNix.UI
 			{
 				// Back does nothing until a remote has been chosen.
 				if (_currentStepSet == null) { return; }
-				var next = _currentStepSet.GetPrevious();
-				if (next != null)
+				var previous = _currentStepSet.GetPrevious();
+				if (previous != null)
 				{
-					CurrentControl = next.CreateOrGetControl();
+					CurrentControl = previous.CreateOrGetControl();
 				}
 				NotifyProperties();
 			});

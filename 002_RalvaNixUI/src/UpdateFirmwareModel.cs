@@ -13,8 +13,8 @@ namespace RalvaNix.UI
 			FirmwarePath = path;
 			// The name is the last dot-separated part without the extension. For example,
 			// "RalvaNix.UI.Resources.RFBase_firmware_2.bin" becomes "RFBase_firmware_2".
-			var splited = Path.GetFileNameWithoutExtension(path).Split('.');
-			FirmwareName = splited.LastOrDefault();
+			var nameParts = Path.GetFileNameWithoutExtension(path).Split('.');
+			FirmwareName = nameParts.LastOrDefault();
 		}
 
 		public string FirmwareName { get; set; }
