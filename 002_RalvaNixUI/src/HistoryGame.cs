@@ -77,7 +77,7 @@ namespace RalvaNix.UI
 
                 if (string.IsNullOrWhiteSpace(stat.HistoryPlayer.Name))
                 {
-                    stat.HistoryPlayer.Name = "Player";
+                    stat.HistoryPlayer.Name = Player.DefaultPlayerName;
                 }
             }
         }
@@ -211,7 +211,6 @@ namespace RalvaNix.UI
             AverageInterval = gameFlow.AverageInterval;
             HistoryTargetsFrames = gameFlow.TargetsFrames.Select(f => new HistoryGameFrame(f)).ToList();
             HistoryShotsFrames = gameFlow.ShotsFrames.Select(f => new HistoryGameFrame(f)).ToList();
-            AverageInterval = gameFlow.AverageInterval;
             GameDuration = gameFlow.GameDuration;
             GameStartTime = gameFlow.GameStartTime;
             HistoryPlayers = gameFlow.Players.Select(p => new HistoryPlayer(p)).ToList();

@@ -133,7 +133,7 @@ namespace RalvaNix.UI
             {
                 if (MainViewModel.Scenario == null)
                 {
-                    DebugLog.Write($"Cannot edit scenario parameters, select scenario");
+                    DebugLog.Write("Cannot edit scenario parameters, select scenario");
                     return;
                 }
 
@@ -152,15 +152,15 @@ namespace RalvaNix.UI
             // does not show itself after the stop.
             _countDownCancellation?.Cancel();
             SyncNotifyExtension.InvokeInUIThread(() => { IsCountDownStarted = false; }, System.Windows.Threading.DispatcherPriority.Send, false);
-            // Change(-1, -1) is an infinite due time and period. This suspends the timer without
-            // disposing it. The null check covers a timer that was never created.
-            _countDownTimer?.Change(-1, -1);
+            // An infinite due time and period suspends the timer without disposing it. The null
+            // check covers a timer that was never created.
+            _countDownTimer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private void StopGameTimer()
         {
             SyncNotifyExtension.InvokeInUIThread(() => { IsGameStarted = false; }, System.Windows.Threading.DispatcherPriority.Send, false);
-            _gameTimer?.Change(-1, -1);
+            _gameTimer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private void StopAllTimers()

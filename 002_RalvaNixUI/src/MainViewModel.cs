@@ -38,7 +38,7 @@ namespace RalvaNix.UI
         private bool _isUpdateAvailable;
 
         private bool _isGameStarted;
-        private GameScenario _scenaio;
+        private GameScenario _scenario;
 
         public ScenarioPreviewWindow ScenarioPreviewWindow { get; set; }
 
@@ -262,7 +262,7 @@ namespace RalvaNix.UI
                     _editPlayerViewModel = new EditPlayerViewModel(team, id);
                     // Identification runs while the dialog is open. A shot on any target replaces
                     // the dialog's player with the shooter's team and id.
-                    RunPlayersIndentification();
+                    RunPlayersIdentification();
                     try
                     {
                         var result = ShowAddPlayerDialog(_editPlayerViewModel);
@@ -275,7 +275,7 @@ namespace RalvaNix.UI
                     }
                     finally
                     {
-                        StopPlayersIndentification();
+                        StopPlayersIdentification();
                         UpdatePlayersInformation();
                     }
                 });
@@ -392,14 +392,14 @@ namespace RalvaNix.UI
                     // a minute later.
                     if (!IsGameStarted)
                     {
-                        UpdateTargetsInfomation();
+                        UpdateTargetsInformation();
                     }
                     Thread.Sleep(60000);//one minute
                 }
             });
         }
 
-        private void UpdateTargetsInfomation()
+        private void UpdateTargetsInformation()
         {
             // An exception on one core ends this round for the remaining cores as well. It is
             // logged, and the next round tries again.
@@ -459,7 +459,7 @@ namespace RalvaNix.UI
             // players.
             if (String.IsNullOrWhiteSpace(viewModel.Player.Name))
             {
-                viewModel.Player.Name = "Player";
+                viewModel.Player.Name = Player.DefaultPlayerName;
             }
 
             // A duplicate id shows a message and reopens the same dialog with the values entered
@@ -500,7 +500,7 @@ namespace RalvaNix.UI
             SettingsManager.SaveSettings();
         }
 
-        private void RunPlayersIndentification()
+        private void RunPlayersIdentification()
         {
             if (_playersIdentificationInProgress)
             {
@@ -527,7 +527,7 @@ namespace RalvaNix.UI
             }
         }
 
-        private void StopPlayersIndentification()
+        private void StopPlayersIdentification()
         {
             if (!_playersIdentificationInProgress)
             {
@@ -661,8 +661,8 @@ namespace RalvaNix.UI
 
         public GameScenario Scenario
         {
-            get { return _scenaio; }
-            set { SetField(ref _scenaio, value); }
+            get { return _scenario; }
+            set { SetField(ref _scenario, value); }
         }
 
         public CultureInfo CurrentCulture
@@ -737,7 +737,7 @@ namespace RalvaNix.UI
                 return;
             }
 
-            DebugLog.Write($"Searching for radio frequency devices...");
+            DebugLog.Write("Searching for radio frequency devices...");
             Task.Run(() =>
             {
                 // Set from the worker thread.
@@ -842,7 +842,7 @@ namespace RalvaNix.UI
             {
                 return;
             }
-            DebugLog.Write($"Loading radio frequency devices...");
+            DebugLog.Write("Loading radio frequency devices...");
             Task.Run(() =>
             {
                 IsDevicesSearchingInProgress = true;
@@ -974,10 +974,10 @@ namespace RalvaNix.UI
             {
                 return;
             }
-            DebugLog.Write($"Loading players...");
+            DebugLog.Write("Loading players...");
             // Saved players without a name are loaded as "Player".
             Players = new WpfObservableRangeCollection<Player>(configuration.Select(p =>
-                new Player(p.Team, p.PlayerId, p.UseInGame, p.PlayerName ?? "Player")));
+                new Player(p.Team, p.PlayerId, p.UseInGame, p.PlayerName ?? Player.DefaultPlayerName)));
         }
 
         private void Start(object obj)
