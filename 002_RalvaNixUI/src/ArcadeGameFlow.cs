@@ -114,7 +114,6 @@ namespace RalvaNix.UI
         /// </summary>
         private IResult CreateGameFlow(int padding)
         {
-            var targetBufferTime = padding;
             var targetActivityDuration = TargetActivityDuration.TotalMilliseconds.ToInt();
             var gameDurationMs = GameDuration.TotalMilliseconds;
             var averageIntervalMs = AverageInterval.TotalMilliseconds;
@@ -144,7 +143,7 @@ namespace RalvaNix.UI
             // Example: window 2000–58001, 4000 ms interval and 2 teams gives floor(56001/4000/2) =
             // 7. With 3 targets this is multiplied by min(3, 2) = 2, so each team gets 14 entries,
             // 28 in all.
-            var countFrames = Math.Floor(((double)maxTeamIntervalMs - minTeamIntervalMs) / averageIntervalMs / teams.Count)
+            var countFrames = Math.Floor((maxTeamIntervalMs - minTeamIntervalMs) / averageIntervalMs / teams.Count)
                                   .ToInt() * multiplier;
 
             var teamsFrames = new List<TeamEnum>();
@@ -167,12 +166,12 @@ namespace RalvaNix.UI
                 foreach (var target in frameTargets)
                 {
                     // A gap must hold the activation plus padding on both sides.
-                    var minLength = targetActivityDuration + targetBufferTime * 2;
+                    var minLength = targetActivityDuration + padding * 2;
                     var availableRanges = GetAvailableRanges(minTeamIntervalMs, maxTeamIntervalMs, minLength,
                         excludedRanges[target][team]);
                     // Trimming the end leaves room for the activation and its trailing padding
                     // after any start drawn from the range.
-                    availableRanges.ForEach(r => r.To -= targetActivityDuration + targetBufferTime);
+                    availableRanges.ForEach(r => r.To -= targetActivityDuration + padding);
                     if (availableRanges.Count == 0)
                     {
                         continue;
@@ -180,8 +179,8 @@ namespace RalvaNix.UI
 
                     var start = RandomProvider.GetInt(availableRanges);
                     var end = start + targetActivityDuration;
-                    start -= targetBufferTime;
-                    end += targetBufferTime;
+                    start -= padding;
+                    end += padding;
                     // Blocking the span on this target for every team keeps activations on one
                     // target from overlapping. Blocking it on all other targets for this team
                     // keeps a team to one live target at a time.
@@ -190,7 +189,7 @@ namespace RalvaNix.UI
                         .ForEach(tg => excludedRanges[tg][team].Add(new IntValuesRange(start, end)));
 
                     // start and end here bound the excluded span; the frame starts at the drawn start.
-                    frames.Add(new GameFrame(team, target, start + targetBufferTime, targetActivityDuration));
+                    frames.Add(new GameFrame(team, target, start + padding, targetActivityDuration));
                     if (availableRanges.Count > 0)
                     {
                         frameCreated = true;

@@ -125,9 +125,7 @@ namespace RalvaNix.UI
 
         private void ShowNumber(List<IRadioFrequencyTarget> targets)
         {
-            int displayedValue = targets.Count;
-
-            ShowNumberOnTargets(targets, displayedValue);
+            ShowNumberOnTargets(targets, targets.Count);
         }
 
         protected override void HandleShot(IRadioFrequencyTarget target, IPlayer player)

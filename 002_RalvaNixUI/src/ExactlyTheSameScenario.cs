@@ -81,7 +81,7 @@ namespace RalvaNix.UI
 
                 // Frame times count from game start, so the delay is whatever is still to go. A
                 // frame whose time has already passed (delay < 1) is skipped.
-                int delay = (frame.MillisecondsCountFromStart - ((TimeSpan)(DateTime.Now - startTime)).TotalMilliseconds).ToInt();
+                int delay = (frame.MillisecondsCountFromStart - (DateTime.Now - startTime).TotalMilliseconds).ToInt();
 
                 if(delay >= 1)
                 {

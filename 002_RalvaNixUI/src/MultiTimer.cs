@@ -19,7 +19,7 @@ namespace RalvaNix.UI
 
         public MultiTimer()
         {
-            var task = Task.Run(Check);
+            Task.Run(Check);
         }
 
         public void Add(DateTime dueTime, T content)
@@ -73,7 +73,7 @@ namespace RalvaNix.UI
                             {
                                 // Each item runs on its own task, so handlers may run concurrently
                                 // and out of order.
-                                var task = Task.Run(() => { Elapsed.Invoke(value); });
+                                Task.Run(() => { Elapsed.Invoke(value); });
                             }
 
                             _actions.Remove(action.Key);
@@ -82,7 +82,7 @@ namespace RalvaNix.UI
 
                     Thread.Sleep(10);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }

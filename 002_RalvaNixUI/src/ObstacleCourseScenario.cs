@@ -107,8 +107,8 @@ namespace RalvaNix.UI
                     break;
             }
 
-            int time = (((TimeSpan)(DateTime.Now - _gameFlow.GameStartTime.Value.AddMilliseconds(_currentFrame.MillisecondsCountFromStart))).TotalMilliseconds).ToInt();
-            _currentFrame.UpdateActivityDurationMilliseconds(time);
+            int activityDurationMilliseconds = (DateTime.Now - _gameFlow.GameStartTime.Value.AddMilliseconds(_currentFrame.MillisecondsCountFromStart)).TotalMilliseconds.ToInt();
+            _currentFrame.UpdateActivityDurationMilliseconds(activityDurationMilliseconds);
             _gameFlow.UpdateTargetFrame(_currentFrame);
         }
 

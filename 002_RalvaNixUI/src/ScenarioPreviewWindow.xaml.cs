@@ -1,21 +1,14 @@
-#nullable disable
-
-#pragma warning disable 1573
-
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using RalvaNix.Core;
-using RalvaNix.UI;
 using ScottPlot.Plottable;
-using MessageBox = System.Windows.MessageBox;
 
 namespace RalvaNix.UI
 {
@@ -207,9 +200,9 @@ namespace RalvaNix.UI
                 var target = targetDevicesStub.GetRandomItemFromList();
                 // Random offset in milliseconds within the game; a 60-second game gives values up
                 // to about 60000.
-                var latency = RandomProvider.GetInt(0,gameFlow.GameDuration.TotalMilliseconds.ToInt());
+                var millisecondsCountFromStart = RandomProvider.GetInt(0,gameFlow.GameDuration.TotalMilliseconds.ToInt());
             
-                gameFlow.AddShot(new GameFrame(team, target, latency));
+                gameFlow.AddShot(new GameFrame(team, target, millisecondsCountFromStart));
             }
 
             gameFlow.SetStartTime(DateTime.Now);
@@ -273,7 +266,7 @@ namespace RalvaNix.UI
 
             // GameStartTime must be set before this call; Value on a null throws
             // InvalidOperationException.
-            var gameStartTime = gameFlow.GameStartTime!.Value;
+            var gameStartTime = gameFlow.GameStartTime.Value;
             _verticalLine = MainPlot.Plot.AddVerticalLine(gameStartTime.ToOADate(), System.Drawing.Color.Lime, 1, ScottPlot.LineStyle.Dot);
             // For a stopped game the time line stays at the stop time.
             if (_gameFlow.GameStopTime != null) UpdateVerticalTimeLine(_gameFlow.GameStopTime.Value);
@@ -292,12 +285,9 @@ namespace RalvaNix.UI
             _crosshair.HorizontalLine.PositionFormatter = (double pos) => GetTargetNameByIndex(pos, targets);
 
             plot.YAxis.TickLabelFormat((double f) => GetTargetNameByIndex(f, targets));
-            var polygonHeight = GetPolygonHeight();
             
             foreach (var frameByDeviceIdGroup in deviceIdTargetFrames)
             {
-                var deviceId = frameByDeviceIdGroup.Key;
-                    
                 foreach (var frame in frameByDeviceIdGroup.ToList()) 
                 {
                     AddTargetFrameToPlot(frame);
@@ -415,7 +405,7 @@ namespace RalvaNix.UI
                 
                 var polygonHeight = GetPolygonHeight();
 
-                var startDateTime = _gameFlow.GameStartTime!.Value.AddMilliseconds(frame.MillisecondsCountFromStart);
+                var startDateTime = _gameFlow.GameStartTime.Value.AddMilliseconds(frame.MillisecondsCountFromStart);
                 // An unfinished frame starts 100 ms wide until the live loop stretches it to the
                 // current time.
                 var endDateTime = frame.ActivityDurationMilliseconds == null ? startDateTime.AddMilliseconds(100) : startDateTime.AddMilliseconds(frame.ActivityDurationMilliseconds.Value);
@@ -479,9 +469,8 @@ namespace RalvaNix.UI
 
             var polygonHeight = GetPolygonHeight();
 
-            var startDateTime = _gameFlow.GameStartTime!.Value.AddMilliseconds(shotFrame.MillisecondsCountFromStart);
+            var startDateTime = _gameFlow.GameStartTime.Value.AddMilliseconds(shotFrame.MillisecondsCountFromStart);
             var x = startDateTime.ToOADate();
-            var y = targetNumber;
             var color = TeamColorConverter.ConvertToBrush(shotFrame.Team).Color.ToDrawingColor();
 
             SyncNotifyExtension.InvokeInUIThread(() =>
@@ -489,7 +478,7 @@ namespace RalvaNix.UI
                 // The tick spans two fifths of the bar height: with height 0.4 it covers ±0.08
                 // around the row.
                 MainPlot.Plot.AddLine(x, targetNumber - polygonHeight / 5, x, targetNumber + polygonHeight / 5, System.Drawing.Color.Gray, 0.5f);
-                _shotsPlot.Add(x, y, 5, color, 1, System.Drawing.Color.White);
+                _shotsPlot.Add(x, targetNumber, 5, color, 1, System.Drawing.Color.White);
             }, DispatcherPriority.Normal, false);
         }
 
@@ -532,9 +521,6 @@ namespace RalvaNix.UI
                 return;
             }
 
-            var screenX = e.MouseDevice.GetPosition(MainPlot).X;
-            var screenY = e.MouseDevice.GetPosition(MainPlot).Y;
-            
             var (coordinateX, coordinateY) = MainPlot.GetMouseCoordinates();
 
             _crosshair.X = coordinateX;

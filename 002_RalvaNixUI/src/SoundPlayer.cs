@@ -62,8 +62,8 @@ namespace RalvaNix.UI
 			// Includes subfolders. Extensions are compared in lower case, so ".MP3" also matches.
 			var files = Directory.GetFiles(directory, "*", System.IO.SearchOption.AllDirectories);
 
-			_tracks = files.Where(f => _allowedExtensions.Contains(Path.GetExtension(f).ToLower()))?
-				.Select(f => new SoundPlayerTrack(f))?
+			_tracks = files.Where(f => _allowedExtensions.Contains(Path.GetExtension(f).ToLower()))
+				.Select(f => new SoundPlayerTrack(f))
 				.ToList();
 
 			_currentTrack = _tracks.FirstOrDefault();
