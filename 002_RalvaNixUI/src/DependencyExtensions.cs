@@ -13,7 +13,7 @@ namespace RalvaNix.UI
   /// </summary>
   public static class DependencyExtensions
   {
-    #region Сlass DependencyExtensions
+    #region Class DependencyExtensions
 
     /// <summary>IconHeight</summary>
     public static readonly DependencyProperty IconHeightProperty =
