@@ -1,6 +1,5 @@
 namespace RalvaNix.Core
 {
-    using System.Resources;
     using System.Xml.Serialization;
 
     /// <summary>
