@@ -8,7 +8,7 @@ using Xunit;
 namespace RalvaNix.Tests
 {
     /// <summary>
-    /// The base firmware bundled with the UI (002_RalvaNixUI/Resources), found from this source file
+    /// The base firmware bundled with the UI (RalvaNix.UI/Resources), found from this source file
     /// </summary>
     [Collection("RfBase")]
     public class FirmwareResourceTests
@@ -20,7 +20,7 @@ namespace RalvaNix.Tests
         [Fact]
         public void BundledFirmwareFlashesALoadedBaseTwice()
         {
-            var firmware = Path.Combine(RepoFolder(), "002_RalvaNixUI", "Resources", "RFBase_firmware_2.hex");
+            var firmware = Path.Combine(RepoFolder(), "RalvaNix.UI", "Resources", "RFBase_firmware_2.hex");
             var configuration = new List<RadioBaseConfiguration> { new RadioBaseConfiguration(40, 1, new List<RadioTargetConfiguration>()) };
             using (new RfBase(40, "3.1"))
             {
